@@ -64,7 +64,7 @@ public interface IEstadoGlobalService
     // ── Columnas visuales: eventos para Home.razor ──────────────────────────
 
     /// <summary>Notifica los cambios de mesa detectados: (pedido, mesa anterior, mesa nueva).</summary>
-    event Action<IReadOnlyList<(int EPedido, int MesaAnterior, int MesaNueva)>>? OnCambiosMesa;
+    event Action<IReadOnlyList<(int nrPedido, int mesaAntes, int mesaAhora)>>? OnCambiosMesa;
 
     // ── Último cursor (para la próxima petición incremental) ────────────────
 
@@ -80,7 +80,7 @@ public interface IEstadoGlobalService
     void AplicarCambiosIncrementales(
         List<MonitorCocinaDTO> nuevos,
         List<MonitorCocinaDTO> actualizados,
-        List<(int NrStore, int EPedido)> eliminados);
+        List<(int NrPedido, int Linea)> eliminados);
 
     /// <summary>Devuelve la vista actual de pedidos.</summary>
     IReadOnlyList<MonitorCocinaDTO> ObtenerVistaActual();

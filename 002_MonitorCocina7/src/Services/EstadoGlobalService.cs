@@ -109,7 +109,7 @@ public interface IEstadoGlobalService
 /// - Expone ObtenerModoSonido() para TTS de Mesa y Mesa+Pedido.
 /// - Reintentos genéricos y notificaciones.
 /// </summary>
-public class EstadoGlobalService : IEstadoGlobalService
+public class EstadoGlobalService : global::IEstadoGlobalService
 {
     // ===== Claves Preferences (por dispositivo)
     const string KEY_VISTA_IZQ = "ui.vista.izquierda";

@@ -46,7 +46,7 @@ public interface IRegistroService
     /// <summary>
     /// Intenta desactivar el monitor para permitir reinstalación.
     /// </summary>
-    Task<(bool ok, string? err, string? nroSerie10)> DesinstalarAsync(
+    Task<(bool ok, string rutaTxtGenerado, string mensaje)> DesinstalarAsync(
         string nroSerie10,
         string huella16,
         string plataforma

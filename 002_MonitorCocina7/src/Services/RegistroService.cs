@@ -1,6 +1,5 @@
 using System.Security.Cryptography;
 using System.Text;
-using Android.OS;
 using RenviRix.Models.DTOs;
 using Microsoft.Maui.Storage; // Preferences
 using MonitorCocina7.Diagnostics;

@@ -19,13 +19,13 @@ namespace MonitorCocina7.Services;
 public class SoundService : ISoundService
 {
     private readonly IPlatformSound _platform;
-    private readonly IEstadoGlobalService _estado;
+    private readonly global::IEstadoGlobalService _estado;
 
     // No repetir el mismo anuncio de cambio de mesa muy seguido.
     private readonly System.Collections.Generic.Dictionary<(int mesaOrigen, int mesaDestino), DateTime> _ultimoCambioMesaAnunciado = new();
 
 
-    public SoundService(IPlatformSound platform, IEstadoGlobalService estado)
+    public SoundService(IPlatformSound platform, global::IEstadoGlobalService estado)
     {
         _platform = platform;
         _estado = estado;
@@ -34,7 +34,7 @@ public class SoundService : ISoundService
     /// <summary>
     /// Expone los sonidos nativos del sistema para la UI.
     /// </summary>
-    public Task<IReadOnlyList<(string Name, string ResourceId)>> GetSystemSoundsAsync()
+    public Task<IReadOnlyList<(string Uri, string Title)>> GetSystemSoundsAsync()
         => _platform.GetSystemSoundsAsync();
 
     /// <summary>
@@ -65,12 +65,12 @@ public class SoundService : ISoundService
                     // Same choice as in AnnounceOrderAsync: a user file with an empty path falls
                     // through to the default sound.
                     if (!string.IsNullOrWhiteSpace(cfg.CustomSoundPath) &&
-                        cfg.Fuente == FuenteSonido.ArchivoUsuario)
+                        cfg.Fuente == FuenteSonido.ArchivoPersonalizado)
                     {
                         // Sound errors are swallowed so announcing never throws out of here.
                         await _platform.PlayFileAsync(cfg.CustomSoundPath!);
                     }
-                    else if (cfg.Fuente == FuenteSonido.SistemaNativo)
+                    else if (cfg.Fuente == FuenteSonido.SistemaElegir)
                     {
                         await _platform.PlaySystemAsync(cfg);
                     }
@@ -93,7 +93,7 @@ public class SoundService : ISoundService
     {
         switch (cfg.Fuente)
         {
-            case FuenteSonido.TextoAVoz:
+            case FuenteSonido.TTS:
                 // Unknown or null modes, "sonido" included, say the generic phrase.
                 var frase = cfg.ModoSonido switch
                 {
@@ -104,13 +104,13 @@ public class SoundService : ISoundService
                 await SafeSpeak(frase, cfg);
                 break;
 
-            case FuenteSonido.ArchivoUsuario:
+            case FuenteSonido.ArchivoPersonalizado:
                 // With an empty path nothing plays, and no default sound is used either.
                 if (!string.IsNullOrWhiteSpace(cfg.CustomSoundPath))
                     await _platform.PlayFileAsync(cfg.CustomSoundPath!);
                 break;
 
-            case FuenteSonido.SistemaNativo:
+            case FuenteSonido.SistemaElegir:
                 await _platform.PlaySystemAsync(cfg);
                 break;
 
@@ -133,13 +133,13 @@ public class SoundService : ISoundService
     public async Task AnnounceOrderAsync(int nrMesa, int nrPedido, IReadOnlyList<MonitorCocinaDTO> lineasPedido, ConfiguracionMonitorDTO cfg)
     {
         // Si la fuente no es TTS, se reproduce el sonido configurado.
-        if (cfg.Fuente != FuenteSonido.TextoAVoz)
+        if (cfg.Fuente != FuenteSonido.TTS)
         {
             // Sound-only sources ignore the lines; the user file case here falls back to the
             // default when the path is blank, unlike PlayNewOrderAsync.
-            if (!string.IsNullOrWhiteSpace(cfg.CustomSoundPath) && cfg.Fuente == FuenteSonido.ArchivoUsuario)
+            if (!string.IsNullOrWhiteSpace(cfg.CustomSoundPath) && cfg.Fuente == FuenteSonido.ArchivoPersonalizado)
                 await _platform.PlayFileAsync(cfg.CustomSoundPath!);
-            else if (cfg.Fuente == FuenteSonido.SistemaNativo)
+            else if (cfg.Fuente == FuenteSonido.SistemaElegir)
                 await _platform.PlaySystemAsync(cfg);
             else
                 await _platform.PlayDefaultAsync(cfg);
@@ -276,16 +276,16 @@ public class SoundService : ISoundService
 
         switch (cfg.Fuente)
         {
-            case FuenteSonido.TextoAVoz:
+            case FuenteSonido.TTS:
                 await SafeSpeak(frase, cfg);
                 break;
 
-            case FuenteSonido.ArchivoUsuario:
+            case FuenteSonido.ArchivoPersonalizado:
                 if (!string.IsNullOrWhiteSpace(cfg.CustomSoundPath))
                     await _platform.PlayFileAsync(cfg.CustomSoundPath!);
                 break;
 
-            case FuenteSonido.SistemaNativo:
+            case FuenteSonido.SistemaElegir:
                 await _platform.PlaySystemAsync(cfg);
                 break;
 

@@ -1,6 +1,5 @@
 using System.Net.Http;
 
-using Cynetro.DTOs.ManejoArchivos;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

@@ -167,8 +167,8 @@ namespace MonitorCocina7.Components.Pages
             var result = await EstadoGlobalService.EjecutarConReintentoAsync(
                 () => MonitorService.ObtenerPedidosMonitorAsync(codLocal, numeroMonitor),
                 maxIntentos: 3,
-                delayMs: 1500,
-                mensajeFalloFinal: "❌ No se pudo cargar la lista de pedidos."
+                retrasoMs: 1500,
+                mensajeFinalError: "❌ No se pudo cargar la lista de pedidos."
             );
 
             if (result.Success)

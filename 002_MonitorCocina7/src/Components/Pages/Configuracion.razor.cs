@@ -42,7 +42,7 @@ public class Configuracion : ComponentBase
                 // Restaurar la fuente que estaba antes de elegir TTS
                 if (modelo.Fuente == FuenteSonido.TTS)
                     modelo.Fuente = (_fuenteAntesDeTTS == FuenteSonido.TTS)
-                        ? FuenteSonido.Predeterminado
+                        ? FuenteSonido.SistemaPredeterminado
                         : _fuenteAntesDeTTS;
             }
             else
@@ -219,11 +219,11 @@ public class Configuracion : ComponentBase
         if (modelo.ModoSonido == "sonido")
         {
             AddRadioGroup(builder, 6, "fuenteSonido", modelo.Fuente, v => modelo.Fuente = v, () => modelo.Fuente,
-                (FuenteSonido.Predeterminado, " Sistema predeterminado"),
-                (FuenteSonido.Sistema, " Elegir sonido del sistema"),
-                (FuenteSonido.Personalizado, " Archivo personalizado"));
+                (FuenteSonido.SistemaPredeterminado, " Sistema predeterminado"),
+                (FuenteSonido.SistemaElegir, " Elegir sonido del sistema"),
+                (FuenteSonido.ArchivoPersonalizado, " Archivo personalizado"));
 
-            if (modelo.Fuente == FuenteSonido.Sistema)
+            if (modelo.Fuente == FuenteSonido.SistemaElegir)
             {
                 builder.OpenElement(7, "div");
                 builder.AddAttribute(8, "style", "margin-top:10px;display:flex;gap:8px;align-items:center;");
@@ -250,7 +250,7 @@ public class Configuracion : ComponentBase
                 AddBoton(builder, 19, "Probar", ProbarSonido);
                 builder.CloseElement();
             }
-            else if (modelo.Fuente == FuenteSonido.Personalizado)
+            else if (modelo.Fuente == FuenteSonido.ArchivoPersonalizado)
             {
                 builder.OpenElement(20, "div");
                 builder.AddAttribute(21, "style", "margin-top:10px;display:flex;gap:8px;align-items:center;");
@@ -264,7 +264,7 @@ public class Configuracion : ComponentBase
                 AddBoton(builder, 27, "Probar", ProbarSonido, string.IsNullOrWhiteSpace(modelo.CustomSoundPath));
                 builder.CloseElement();
             }
-            else if (modelo.Fuente == FuenteSonido.Predeterminado)
+            else if (modelo.Fuente == FuenteSonido.SistemaPredeterminado)
             {
                 builder.OpenElement(28, "div");
                 builder.AddAttribute(29, "style", "margin-top:10px;");

@@ -652,8 +652,8 @@ namespace MonitorCocina7.Components.Pages
             var res = await EstadoGlobalService.EjecutarConReintentoAsync(
                 () => MonitorService.ObtenerPedidosMonitorAsync(codLocal, numeroMonitor),
                 maxIntentos: 3,
-                delayInicialMs: 1500,
-                mensajeFalloFinal: "❌ No se pudo cargar la lista de pedidos."
+                retrasoMs: 1500,
+                mensajeFinalError: "❌ No se pudo cargar la lista de pedidos."
             );
 
             // On failure the previous list stays on screen. The table updates only through

@@ -435,9 +435,9 @@ namespace MonitorCocina7.Components.Pages
 
             var resultado = await EstadoGlobalService.EjecutarConReintentoAsync(
                 () => MonitorService.ObtenerPedidosMonitorAsync(codLocal, numeroMonitor, fechaSnapshot),
-                reintentos: 3,
-                delayMs: 1500,
-                mensajeFallo: "❌ No se pudo cargar la lista de pedidos."
+                maxIntentos: 3,
+                retrasoMs: 1500,
+                mensajeFinalError: "❌ No se pudo cargar la lista de pedidos."
             );
 
             // Solo aplica la respuesta si sigue siendo la última carga

@@ -217,12 +217,12 @@ namespace MonitorCocina7.Components.Pages
 
             // Resiliencia: 3 intentos con backoff de 1.5 s
             var resultado = await EstadoGlobalService.EjecutarConReintentoAsync(
-                accion: () => MonitorService.ObtenerPedidosMonitorAsync(
+                operacion: () => MonitorService.ObtenerPedidosMonitorAsync(
                     codLocal,
                     numeroMonitor
-                ), intentos: 3,
-                esperaEntreMs: 1500,
-                mensajeError: "❌ No se pudo cargar la lista de pedidos."
+                ), maxIntentos: 3,
+                retrasoMs: 1500,
+                mensajeFinalError: "❌ No se pudo cargar la lista de pedidos."
             );
 
             if (resultado.Success)

@@ -222,8 +222,8 @@ namespace MonitorCocina7.Components.Pages
             var res = await EstadoGlobalService.EjecutarConReintentoAsync(
                 () => MonitorService.ObtenerPedidosMonitorAsync(codLocal, numeroMonitor),
                 maxIntentos: 3,
-                delayMs: 1500,
-                mensajeErrorFinal: "❌ No se pudo cargar la lista de pedidos.");
+                retrasoMs: 1500,
+                mensajeFinalError: "❌ No se pudo cargar la lista de pedidos.");
 
             if (res.Success)
             {

@@ -203,9 +203,9 @@ namespace MonitorCocina7.Components.Pages
 
             var resultado = await EstadoGlobalService.EjecutarConReintentoAsync(
                 () => MonitorService.ObtenerPedidosMonitorAsync(codLocal, numeroMonitor),
-                intentos: 3,
-                esperaEntreIntentosMs: 1500,
-                mensajeErrorPersonalizado: "❌ No se pudo cargar la lista de pedidos."
+                maxIntentos: 3,
+                retrasoMs: 1500,
+                mensajeFinalError: "❌ No se pudo cargar la lista de pedidos."
             );
 
             // On failure, the previous pedidos list and message are kept, so the screen keeps

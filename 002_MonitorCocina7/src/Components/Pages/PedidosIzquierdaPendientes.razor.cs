@@ -114,7 +114,7 @@ namespace MonitorCocina7.Components.Pages
                         Productos = itemsEfectivos,
                         Mesa = g.First().NrMesa,
                         Cajero = g.First().NombreCajero,
-                        Hora = g.First().HoraPedido,
+                        Hora = g.First().Hora,
                         Fecha = g.First().Fecha,
                         Comensales = maxComensales
                     };
@@ -238,8 +238,8 @@ namespace MonitorCocina7.Components.Pages
                         string tiempoTexto = MonitorCocina7.Utils.MonitorHelper.CalcularTiempoTranscurrido(
                             pedido.Fecha, pedido.Hora,
                             out string claseTiempo,
-                            umbralVerdeMin: c.UmbralVerdeMin,
-                            umbralAmarilloMin: c.UmbralAmarilloMin);
+                            umbralVerde: c.UmbralVerdeMin,
+                            umbralAmarillo: c.UmbralAmarilloMin);
 
                         // Rows that are processing or done take the processing colour instead of
                         // the waiting-time colour.
@@ -692,14 +692,14 @@ namespace MonitorCocina7.Components.Pages
 
         private async Task CargarPedidosAsync()
         {
-            var codLocal = EstadoGlobalService.ObtenerCodLocal(defaultCodLocal: 1);
-            var numeroMonitor = EstadoGlobalService.ObtenerNumeroMonitor(defaultNumeroMonitor: 1);
+            var codLocal = EstadoGlobalService.ObtenerCodLocal(defecto: 1);
+            var numeroMonitor = EstadoGlobalService.ObtenerNumeroMonitor(defecto: 1);
 
             var res = await EstadoGlobalService.EjecutarConReintentoAsync(
                 () => MonitorService.ObtenerPedidosMonitorAsync(codLocal, numeroMonitor),
-                intentos: 3,
-                esperaMsPorIntento: 1500,
-                mensajeFallo: "❌ No se pudo cargar la lista de pedidos."
+                maxIntentos: 3,
+                retrasoMs: 1500,
+                mensajeFinalError: "❌ No se pudo cargar la lista de pedidos."
             );
 
             // On failure nothing is applied. The previous list stays on screen, and the retry

@@ -193,8 +193,8 @@ namespace MonitorCocina7.Components.Pages
             var resultado = await EstadoGlobalService.EjecutarConReintentoAsync(
                 () => MonitorService.ObtenerPedidosMonitorAsync(codLocal, numeroMonitor),
                 maxIntentos: 3,
-                delayMs: 1500,
-                mensajeError: "❌ No se pudo cargar la lista de pedidos."
+                retrasoMs: 1500,
+                mensajeFinalError: "❌ No se pudo cargar la lista de pedidos."
             );
 
             if (resultado.Success)

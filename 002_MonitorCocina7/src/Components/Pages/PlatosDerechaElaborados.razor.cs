@@ -1,5 +1,4 @@
 using RenviRix;
-using RenviRix.Models.Cocina;
 using RenviRix.Models.DTOs;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
@@ -132,7 +131,7 @@ namespace MonitorCocina7.Components.Pages
 
             var resultado = await EstadoGlobalService.EjecutarConReintentoAsync(
                 () => MonitorService.ObtenerPedidosMonitorAsync(codLocal, numeroMonitor, fechaSnapshot),
-                errorUsuario: "❌ No se pudo cargar la lista de pedidos.");
+                mensajeFinalError: "❌ No se pudo cargar la lista de pedidos.");
 
             // Drops a result if another load started after this one, so a slow earlier response
             // never overwrites newer data; loads can overlap between the polling task and

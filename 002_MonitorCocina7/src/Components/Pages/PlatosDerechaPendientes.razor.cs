@@ -1,11 +1,8 @@
-using RenviRix.Models.Domain;
 using RenviRix.Models.DTOs;
-using McClienteCocina.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
-using MonitorCocina7.Layout;
 using MonitorCocina7.Services;
 using System.Timers;
 
@@ -215,9 +212,9 @@ namespace MonitorCocina7.Components.Pages
 
             var r = await EstadoGlobalService.EjecutarConReintentoAsync(
                 () => MonitorService.ObtenerPedidosMonitorAsync(codLocal, numeroMonitor),
-                maxReintentos: 3,
-                cooldownMs: 1500,
-                mensajeError: "❌ No se pudo cargar la lista de pedidos."
+                maxIntentos: 3,
+                retrasoMs: 1500,
+                mensajeFinalError: "❌ No se pudo cargar la lista de pedidos."
             );
 
             // On failure the previous list and status are kept; the retry helper owns the error

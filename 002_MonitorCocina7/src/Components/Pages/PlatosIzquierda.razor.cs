@@ -1,10 +1,7 @@
-using RenviRix.Models.Domain;
 using RenviRix.Models.DTOs;
-using McClienteCocina.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using MonitorCocina7.Layout;
 using MonitorCocina7.Services;
 using System.Timers;
  

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using MonitorCocina7.Components.Layout;
-using MonitorCocina7.Extensions;
 using MonitorCocina7.Services;
 using MonitorCocina7.Utils;
 
@@ -551,7 +550,7 @@ namespace MonitorCocina7.Components.Pages
 
             var result = await EstadoGlobalService.EjecutarConReintentoAsync(() =>
                 MonitorService.ObtenerPedidosMonitorAsync(CodLocal, NumeroMonitor),
-                maxIntentos: 3, delayMs: 1500, mensajeError: "❌ No se pudo cargar la lista de pedidos.");
+                maxIntentos: 3, retrasoMs: 1500, mensajeFinalError: "❌ No se pudo cargar la lista de pedidos.");
 
             if (result.Success)
             {

@@ -26,13 +26,15 @@ public abstract class PruebaConDispositivo : IDisposable
     }
 
     /// <summary>La app como la une Program.cs, en un contexto de bunit (JS sin respuesta).</summary>
-    protected static BunitContext ContextoApp()
+    protected static BunitContext ContextoApp(AppCloserPrueba? closer = null)
     {
         var ctx = new BunitContext();
         ctx.JSInterop.Mode = JSRuntimeMode.Loose;
         Program.RegistrarServicios(ctx.Services);
+        ctx.Services.AddSingleton<IAppCloser>(closer ?? new AppCloserPrueba());
         return ctx;
     }
+
 
     /// <summary>Un dispositivo ya configurado contra el servidor: URL, monitor y local guardados.</summary>
     protected static void Configurar(BunitContext ctx, ServidorPedidosPrueba servidor, int monitor = 1, int local = 1)
@@ -56,12 +58,7 @@ public sealed class ServidorPedidosPrueba : IDisposable
 
     public ServidorPedidosPrueba(string? version = null)
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var puerto = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-
-        Url = $"http://127.0.0.1:{puerto}/";
+        Url = $"http://127.0.0.1:{PuertoLibre()}/";
         Datos = Path.Combine(_carpeta, "pedidos.json");
 
         var inicio = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
@@ -92,6 +89,16 @@ public sealed class ServidorPedidosPrueba : IDisposable
     public string Url { get; }
     public string Datos { get; }
 
+    /// <summary>Un puerto de 127.0.0.1 donde no escucha nadie.</summary>
+    public static int PuertoLibre()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var puerto = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return puerto;
+    }
+
     /// <summary>Las líneas del archivo de datos.</summary>
     public JsonArray Lineas() => (JsonArray)JsonNode.Parse(File.ReadAllText(Datos))!["Lineas"]!;
 
@@ -109,4 +116,12 @@ public sealed class ServidorPedidosPrueba : IDisposable
         _proceso.Dispose();
         try { Directory.Delete(_carpeta, true); } catch (IOException) { }
     }
+}
+
+/// <summary>Cerrar la app mata el proceso; en las pruebas solo se anota.</summary>
+public sealed class AppCloserPrueba : IAppCloser
+{
+    public bool Cerrada { get; private set; }
+
+    public void CloseApp() => Cerrada = true;
 }

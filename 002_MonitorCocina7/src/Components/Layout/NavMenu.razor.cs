@@ -61,10 +61,10 @@ public partial class NavMenu : ComponentBase
         procesandoIniciarTurno = true;
         try
         {
-            // Monitor 1 is always sent here, whatever monitor number is stored.
-            int numeroMonitor = 1;
+            // The shift starts for the chosen store, the one every view reads.
+            int codLocal = EstadoGlobalService.ObtenerCodLocal(1);
 
-            var resultado = await MonitorService.IniciarTurnoAsync(numeroMonitor);
+            var resultado = await MonitorService.IniciarTurnoAsync(codLocal);
 
             if (resultado.Success)
             {

@@ -39,6 +39,7 @@ public abstract class PruebaConDispositivo : IDisposable
     /// <summary>Un dispositivo ya configurado contra el servidor: URL, monitor y local guardados.</summary>
     protected static void Configurar(BunitContext ctx, ServidorPedidosPrueba servidor, int monitor = 1, int local = 1)
     {
+        ctx.Services.GetRequiredService<HttpClient>(); // como MainLayout, que lo recibe antes de guardar la URL
         var config = ctx.Services.GetRequiredService<IConfiguracionService>();
         config.GuardarConfiguracionAsync(servidor.Url).GetAwaiter().GetResult();
         var estado = ctx.Services.GetRequiredService<IEstadoGlobalService>();
@@ -124,4 +125,25 @@ public sealed class AppCloserPrueba : IAppCloser
     public bool Cerrada { get; private set; }
 
     public void CloseApp() => Cerrada = true;
+}
+
+/// <summary>Lo que el altavoz sustituto escribe en la salida estándar mientras dura.</summary>
+public sealed class Altavoz : IDisposable
+{
+    private readonly TextWriter _anterior = Console.Out;
+    private readonly StringWriter _salida = new();
+
+    public Altavoz() => Console.SetOut(TextWriter.Synchronized(_salida));
+
+    public string[] Lineas() => _salida.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+
+    public void Dispose() => Console.SetOut(_anterior);
+}
+
+public static class Pulsaciones
+{
+    /// <summary>Busca y pulsa en el hilo del renderizador, sin que un refresco del sondeo se cuele entre ambos.</summary>
+    public static void Pulsar<T>(this IRenderedComponent<T> cut, Func<IRenderedComponent<T>, AngleSharp.Dom.IElement> buscar)
+        where T : Microsoft.AspNetCore.Components.IComponent
+        => cut.InvokeAsync(() => buscar(cut).Click()).GetAwaiter().GetResult();
 }

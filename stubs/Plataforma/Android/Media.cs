@@ -8,9 +8,7 @@ namespace Android.Media
 {
     public enum RingtoneType
     {
-        Ringtone = 1,
-        Notification = 2,
-        Alarm = 4
+        Notification = 2
     }
 
     public class Ringtone

@@ -7,9 +7,8 @@ namespace Microsoft.Maui.ApplicationModel
 {
     public enum AppTheme
     {
-        Unspecified,
-        Light,
-        Dark
+        Light = 1,
+        Dark = 2
     }
 
     public static class AppInfo
@@ -111,9 +110,7 @@ namespace Microsoft.Maui.Devices
 
     public enum DeviceType
     {
-        Unknown,
-        Physical,
-        Virtual
+        Virtual = 2
     }
 
     public static class DeviceInfo

@@ -73,6 +73,16 @@ public class MenuYPaginasTests : PruebaConDispositivo
         Assert.Equal(2, estado.ObtenerNumeroMonitor());
         Assert.Equal("#00ffaa", new ConfiguracionService().Cargar().ColorVerde);
 
+        // Lo tecleado no pasa por los botones: Guardar aplica Verde >= 0 y Amarillo >= Verde
+        cut.FindAll(".cfg-tab").First(t => t.TextContent.Contains("Umbrales")).Click();
+        cut.FindAll(".umbral-row input")[0].Change("2");
+        cut.FindAll(".umbral-row input")[1].Change("1");
+        cut.Find(".action-bar .btn.primary").Click();
+        Assert.Equal((2, 2), (estado.ConfigColores.UmbralVerdeMin, new ConfiguracionService().Cargar().UmbralAmarilloMin));
+        cut.FindAll(".umbral-row input")[0].Change("-3");
+        cut.Find(".action-bar .btn.primary").Click();
+        Assert.Equal(0, new ConfiguracionService().Cargar().UmbralVerdeMin);
+
         cut.Find(".action-bar .btn.ghost").Click();
         Assert.Equal(("#28a745", 5), (estado.ConfigColores.ColorVerde, estado.ConfigColores.UmbralVerdeMin));
         Assert.Equal("#28a745", new ConfiguracionService().Cargar().ColorVerde);

@@ -127,12 +127,32 @@ public class VistasTests : PruebaConDispositivo
         using var servidor = new ServidorPedidosPrueba();
         using var ctx = ContextoApp();
         Configurar(ctx, servidor);
+        var estado = ctx.Services.GetRequiredService<IEstadoGlobalService>();
+        estado.EstablecerConfigColores(new ConfiguracionMonitorDTO { ModoSonido = "mesa", Fuente = FuenteSonido.TTS });
+        var avisos = new List<string>();
+        estado.OnNotificar += (m, _) => avisos.Add(m);
+        using var altavoz = new Altavoz();
         var home = ctx.Render<Home>();
 
         home.WaitForAssertion(() => Assert.Equal(4, home.FindAll(".contenedor-tablas table").Count), Espera); // demo: 4 comandas
         Assert.Empty(home.FindAll(".principalDerecha"));
         home.Pulsar(c => c.FindAll(".contenedor-tablas tr").First(tr => tr.TextContent.Contains("CROQUETAS")));
         home.WaitForAssertion(() => Assert.Equal("Procesando", Estado(servidor, 1, 101, 3)), Espera);
+
+        // Cambio de mesa: la línea "CAMBIO MESA" no se pinta ni se anuncia como pedido nuevo
+        servidor.Editar(lineas =>
+        {
+            foreach (var l in lineas.Where(l => (int)l!["NrPedido"]! == 103)) l!["NrMesa"] = 14;
+            lineas.Add(new JsonObject
+            {
+                ["NrTienda"] = 1, ["NrPedido"] = 103, ["Linea"] = 3, ["NrMesa"] = 14, ["Nombre"] = "CAMBIO MESA 12 A MESA 14", ["Tipo"] = "N",
+                ["Cantidad"] = 0, ["Cocina"] = "1000000000", ["Fecha"] = DateTime.Now.ToString("yyyy-MM-dd"),
+                ["Hora"] = DateTime.Now.ToString("HH:mm:ss"), ["Estado"] = "Nueva"
+            });
+        });
+        home.WaitForAssertion(() => Assert.Contains("🔄 El pedido de la mesa 12 pasa a la mesa 14", avisos), Espera);
+        Assert.Equal(new[] { "🗣 Voz: Atención. El pedido de la mesa 12 pasa a la mesa 14." }, altavoz.Lineas().Where(l => l.StartsWith("🗣")));
+        Assert.DoesNotContain("CAMBIO MESA", home.Markup);
 
         home.Pulsar(c => c.Find(".comandas-wrapper .action-btn"));
         home.Pulsar(c => c.FindAll(".opcion-caja").First(o => o.TextContent.Contains("Pedidos Agrupados")));

@@ -86,14 +86,15 @@ namespace MonitorCocina7.Components.Pages
 
         /// <summary>
         /// Receives every snapshot published by AplicarSnapshot, including the ones this page
-        /// triggers from CargarPedidosAsync. Lines whose name contains "CAMBIA A MESA" are dropped
-        /// here and again in OnNuevosPedidosDetalle, so they are never rendered or announced.
+        /// triggers from CargarPedidosAsync. Lines whose name contains "CAMBIA A MESA" or "CAMBIO MESA"
+        /// are dropped here and again in OnNuevosPedidosDetalle, so they are never rendered or announced.
         /// </summary>
         private void OnPedidosActualizados(IReadOnlyList<MonitorCocinaDTO> lista)
         {
-            // Filtrar los "CAMBIA A MESA" siempre
+            // Filtrar los "CAMBIA A MESA" y "CAMBIO MESA" siempre
             var filtrados = lista
-                .Where(p => p.Nombre?.Contains("CAMBIA A MESA", StringComparison.OrdinalIgnoreCase) != true)
+                .Where(p => p.Nombre?.Contains("CAMBIA A MESA", StringComparison.OrdinalIgnoreCase) != true &&
+                            p.Nombre?.Contains("CAMBIO MESA", StringComparison.OrdinalIgnoreCase) != true)
                 .ToList();
 
             pedidos = filtrados;
@@ -124,9 +125,10 @@ namespace MonitorCocina7.Components.Pages
 
             var cfg = EstadoGlobalService.ObtenerConfigColores();
 
-            // Excluir líneas de "CAMBIA A MESA"
+            // Excluir líneas de "CAMBIA A MESA" y "CAMBIO MESA"
             var altasFiltradas = altas
-                .Where(a => a.Nombre?.Contains("CAMBIA A MESA", StringComparison.OrdinalIgnoreCase) != true)
+                .Where(a => a.Nombre?.Contains("CAMBIA A MESA", StringComparison.OrdinalIgnoreCase) != true &&
+                            a.Nombre?.Contains("CAMBIO MESA", StringComparison.OrdinalIgnoreCase) != true)
                 .ToList();
 
             if (altasFiltradas.Count == 0) return;

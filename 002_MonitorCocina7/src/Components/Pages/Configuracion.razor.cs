@@ -360,7 +360,7 @@ public class Configuracion : ComponentBase
         builder.AddAttribute(10, "type", "number");
         builder.AddAttribute(11, "inputmode", "numeric");
         // min and max are hints for the browser only. A typed value goes straight to set with no
-        // clamping. Only the stepper buttons apply the bounds.
+        // clamping. The stepper buttons apply the bounds at once, and Guardar when saving.
         builder.AddAttribute(12, "min", min);
         if (max is not null)
             builder.AddAttribute(13, "max", max);
@@ -569,8 +569,11 @@ public class Configuracion : ComponentBase
     }
 
     // ==== Helpers ====
-    private static void NormalizarUmbrales()
+    private void NormalizarUmbrales()
     {
+        // Las mismas reglas que Step: Verde >= 0, Amarillo >= Verde
+        modelo.UmbralVerdeMin = Math.Max(0, modelo.UmbralVerdeMin);
+        modelo.UmbralAmarilloMin = Math.Max(modelo.UmbralVerdeMin, modelo.UmbralAmarilloMin);
     }
 
     /// <summary>

@@ -16,13 +16,15 @@ public class VistasTests : PruebaConDispositivo
     private static string Estado(ServidorPedidosPrueba s, int tienda, int pedido, int linea)
         => (string)s.Lineas().Single(l => (int)l!["NrTienda"]! == tienda && (int)l["NrPedido"]! == pedido && (int)l["Linea"]! == linea)!["Estado"]!;
 
+    private static JsonObject LineaNueva(int pedido, int mesa, int linea = 1, string nombre = "TORTILLA") => new()
+    {
+        ["NrTienda"] = 1, ["NrPedido"] = pedido, ["Linea"] = linea, ["NrMesa"] = mesa, ["Nombre"] = nombre, ["Tipo"] = "P",
+        ["Cantidad"] = 1, ["Grupo"] = 1, ["NombreGrupo"] = "ENTRANTES", ["Cocina"] = "1000000000",
+        ["Fecha"] = DateTime.Now.ToString("yyyy-MM-dd"), ["Hora"] = DateTime.Now.ToString("HH:mm:ss"), ["Estado"] = "Nueva"
+    };
+
     private static void NuevoPedido(ServidorPedidosPrueba s, int pedido, int mesa)
-        => s.Editar(lineas => lineas.Add(new JsonObject
-        {
-            ["NrTienda"] = 1, ["NrPedido"] = pedido, ["Linea"] = 1, ["NrMesa"] = mesa, ["Nombre"] = "TORTILLA", ["Tipo"] = "P",
-            ["Cantidad"] = 1, ["Grupo"] = 1, ["NombreGrupo"] = "ENTRANTES", ["Cocina"] = "1000000000",
-            ["Fecha"] = DateTime.Now.ToString("yyyy-MM-dd"), ["Hora"] = DateTime.Now.ToString("HH:mm:ss"), ["Estado"] = "Nueva"
-        }));
+        => s.Editar(lineas => lineas.Add(LineaNueva(pedido, mesa)));
 
     [Fact]
     public void Cabecera_usa_los_colores_y_el_numero_de_monitor_y_el_tema_oscuro_sobrevive_al_reinicio()
@@ -143,12 +145,7 @@ public class VistasTests : PruebaConDispositivo
         servidor.Editar(lineas =>
         {
             foreach (var l in lineas.Where(l => (int)l!["NrPedido"]! == 103)) l!["NrMesa"] = 14;
-            lineas.Add(new JsonObject
-            {
-                ["NrTienda"] = 1, ["NrPedido"] = 103, ["Linea"] = 3, ["NrMesa"] = 14, ["Nombre"] = "CAMBIO MESA 12 A MESA 14", ["Tipo"] = "N",
-                ["Cantidad"] = 0, ["Cocina"] = "1000000000", ["Fecha"] = DateTime.Now.ToString("yyyy-MM-dd"),
-                ["Hora"] = DateTime.Now.ToString("HH:mm:ss"), ["Estado"] = "Nueva"
-            });
+            lineas.Add(LineaNueva(103, 14, linea: 3, nombre: "CAMBIO MESA 12 A MESA 14"));
         });
         home.WaitForAssertion(() => Assert.Contains("🔄 El pedido de la mesa 12 pasa a la mesa 14", avisos), Espera);
         Assert.Equal(new[] { "🗣 Voz: Atención. El pedido de la mesa 12 pasa a la mesa 14." }, altavoz.Lineas().Where(l => l.StartsWith("🗣")));

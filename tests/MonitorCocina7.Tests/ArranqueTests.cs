@@ -57,6 +57,21 @@ public class ArranqueTests : PruebaConDispositivo
     }
 
     [Fact]
+    public void Primer_arranque_con_un_servidor_anterior_a_1_0_37_muestra_el_aviso_de_version_al_guardarlo()
+    {
+        using var servidor = new ServidorPedidosPrueba(version: "1.0.30");
+        using var ctx = ContextoApp();
+        var cut = RenderLayout(ctx);
+
+        cut.WaitForElement("#ipServidor", Espera);
+        GuardarServidor(cut, "127.0.0.1", new Uri(servidor.Url).Port.ToString());
+
+        cut.WaitForAssertion(() => Assert.Contains("modal-confirmacion mostrar", cut.Markup), Espera);
+        Assert.Contains("inferior a la requerida (1.0.37)", cut.Find(".modal-mensaje").TextContent);
+        Assert.DoesNotContain("Selecciona el número de monitor", cut.Markup);
+    }
+
+    [Fact]
     public void Tras_arrancar_con_el_servidor_caido_acepta_otro_servidor()
     {
         using var servidor = new ServidorPedidosPrueba();
@@ -116,7 +131,8 @@ public class ArranqueTests : PruebaConDispositivo
             cut.Find("#select-local").Change("2");
             cut.Find("#select-monitor").Change("3");
             cut.Find(".btn-app-primary").Click();
-            cut.WaitForElement("#cuerpo");
+            cut.WaitForElement("#cuerpo", Espera);
+            cut.WaitForAssertion(() => Assert.Contains("modo DEMO", cut.Find(".snackbar").TextContent)); // licencia comprobada
         }
 
         using var reinicio = ContextoApp();
@@ -125,6 +141,20 @@ public class ArranqueTests : PruebaConDispositivo
         var tras = RenderLayout(reinicio);
         tras.WaitForElement("#cuerpo", Espera);
         Assert.DoesNotContain("Selecciona el número de monitor", tras.Markup);
+    }
+
+    [Fact]
+    public void Dialogo_de_monitor_muestra_el_error_si_el_servidor_no_da_los_locales()
+    {
+        using var servidor = new ServidorPedidosPrueba();
+        using var ctx = ContextoApp();
+        Configurar(ctx, servidor);
+        File.WriteAllText(servidor.Datos, "{"); // datos del servidor ilegibles: responde con un error
+
+        var cut = ctx.Render<DialogSeleccionMonitor>();
+
+        cut.WaitForAssertion(() => Assert.Contains("Error cargando locales: Error del servidor", cut.Markup), Espera);
+        Assert.Empty(cut.FindAll(".btn-app-primary"));
     }
 
     [Fact]

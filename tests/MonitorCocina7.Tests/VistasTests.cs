@@ -121,6 +121,56 @@ public class VistasTests : PruebaConDispositivo
 
         cut.WaitForAssertion(() => Assert.Contains("🔄 El pedido de la mesa 9 pasa a la mesa 20", avisos), Espera);
         Assert.Contains(altavoz.Lineas(), l => l.StartsWith("🔔 Suena"));
+
+        // Otro pedido que pasa entre las mismas mesas también se avisa
+        NuevoPedido(servidor, 301, 9);
+        cut.WaitForAssertion(() => Assert.Contains("TORTILLA", cut.Markup), Espera);
+        servidor.Editar(lineas => lineas.Single(l => (int)l!["NrPedido"]! == 301)!["NrMesa"] = 20);
+        cut.WaitForAssertion(() => Assert.Equal(2, avisos.Count(a => a == "🔄 El pedido de la mesa 9 pasa a la mesa 20")), Espera);
+    }
+
+    [Theory]
+    [InlineData(typeof(MesasIzquierdaPendientes))]
+    [InlineData(typeof(PedidosIzquierdaPendientes))]
+    [InlineData(typeof(PlatosIzquierdaPendientes))]
+    [InlineData(typeof(GruposIzquierdaPendientes))]
+    [InlineData(typeof(Comandas))]
+    public void Si_el_sonido_falla_se_avisa_del_error_y_la_vista_sigue(Type vista)
+    {
+        using var servidor = new ServidorPedidosPrueba();
+        using var ctx = ContextoApp();
+        Configurar(ctx, servidor);
+        var estado = ctx.Services.GetRequiredService<IEstadoGlobalService>();
+        // El sonido propio elegido ya no está en el dispositivo
+        estado.EstablecerConfigColores(new ConfiguracionMonitorDTO { Fuente = FuenteSonido.ArchivoPersonalizado, CustomSoundPath = Path.Combine(Carpeta, "borrado.mp3") });
+        var avisos = new List<string>();
+        estado.OnNotificar += (m, _) => avisos.Add(m);
+        var cut = ctx.Render(b => { b.OpenComponent(0, vista); b.CloseComponent(); });
+        cut.WaitForAssertion(() => Assert.Contains("ENSALADA MIXTA", cut.Markup), Espera);
+
+        NuevoPedido(servidor, 300, 15);
+        cut.WaitForAssertion(() => Assert.Contains(avisos, a => a.StartsWith("❌ Error al anunciar el pedido: setDataSource failed")), Espera);
+        servidor.Editar(lineas => { foreach (var l in lineas.Where(l => (int)l!["NrPedido"]! == 106)) l!["NrMesa"] = 20; });
+        cut.WaitForAssertion(() => Assert.Contains("🔄 El pedido de la mesa 9 pasa a la mesa 20", avisos), Espera);
+        Assert.Contains(avisos, a => a.StartsWith("❌ Error al anunciar el cambio de mesa: setDataSource failed"));
+    }
+
+    [Fact]
+    public void Una_vista_cerrada_durante_su_primera_carga_no_sigue_anunciando()
+    {
+        using var ctx = ContextoApp();
+        ctx.Services.GetRequiredService<HttpClient>();
+        ctx.Services.GetRequiredService<IConfiguracionService>().GuardarConfiguracionAsync($"http://127.0.0.1:{ServidorPedidosPrueba.PuertoLibre()}/").Wait();
+        using var altavoz = new Altavoz();
+        ctx.Render<MesasIzquierdaPendientes>();
+        ctx.DisposeComponentsAsync().GetAwaiter().GetResult();
+        Thread.Sleep(TimeSpan.FromSeconds(5)); // la primera carga acaba tras sus tres intentos
+
+        ctx.Services.GetRequiredService<IEstadoGlobalService>().AplicarSnapshot(new()
+        {
+            new MonitorCocinaDTO { NrPedido = 300, Linea = 1, NrMesa = 15, Nombre = "TORTILLA", Tipo = "P", Cantidad = 1, Estado = "Nueva" }
+        });
+        Assert.DoesNotContain(altavoz.Lineas(), l => l.StartsWith("🔔"));
     }
 
     [Fact]

@@ -44,11 +44,11 @@ namespace MonitorCocina7.Services
         // Nueva URL del servidor (desde el diálogo de configuración)
         public async Task GuardarConfiguracionAsync(string nuevaUrl)
         {
-            UrlServidor = nuevaUrl?.Trim().TrimEnd('/') + "/";
+            // An empty address is stored as empty, not as a lone slash, so it counts as not configured.
+            UrlServidor = string.IsNullOrWhiteSpace(nuevaUrl) ? "" : nuevaUrl.Trim().TrimEnd('/') + "/";
 
             Preferences.Default.Set(ClaveServidor, UrlServidor);
-            // EstaConfigurado is set true without checking that the URL is non-empty.
-            EstaConfigurado = true;
+            EstaConfigurado = !string.IsNullOrWhiteSpace(UrlServidor);
 
             OnUrlChanged?.Invoke(UrlServidor);
 

@@ -64,6 +64,10 @@ namespace MonitorCocina7.Components.Layout
                             : (locales.FirstOrDefault()?.CodLocal ?? 0);
                     }
                 }
+                else
+                {
+                    errorLocales = $"Error cargando locales: {locRes.MensajeError}";
+                }
             }
             catch (Exception ex)
             {

@@ -101,6 +101,11 @@ public partial class MainLayout: LayoutComponentBase
                     Http.BaseAddress = new Uri(ConfiguracionService.UrlServidor);
                 }
             }
+            catch (InvalidOperationException)
+            {
+                // The client already sent requests (a start run again after the configuration
+                // dialog); each request still goes to the saved URL.
+            }
             catch (Exception exUrl)
             {
                 // The message is kept in _fatal, but the state goes to NeedConfig so the user can
@@ -203,11 +208,12 @@ public partial class MainLayout: LayoutComponentBase
     private async Task OnConfigOk()
     {
         _fatal = null;
-        // This path does not repeat the version or licence checks that ArrancarAsync makes.
+        // With the server answering, the start runs again, version and licence checks included.
         if (await PingAsync())
-            _estado = (EstadoGlobal.ExisteNumeroMonitor() && EstadoGlobal.ExisteCodLocal())
-                ? StartupState.Ready
-                : StartupState.NeedMonitor;
+        {
+            _estado = StartupState.Checking;
+            await ArrancarAsync();
+        }
         else
             _estado = StartupState.NeedConfig;
     }
@@ -224,8 +230,9 @@ public partial class MainLayout: LayoutComponentBase
         if (sel.codLocal > 0)
             EstadoGlobal.GuardarCodLocal(sel.codLocal);
 
-        _estado = StartupState.Ready;
-        return Task.CompletedTask;
+        // The start runs again, so the licence is checked before the monitor is Ready.
+        _estado = StartupState.Checking;
+        return ArrancarAsync();
     }
     private Task OnMonitorCancel()
     {

@@ -35,7 +35,7 @@ namespace MonitorCocina7.Components.Pages
         private bool mostrarDialogoSeleccionVista;
         private PeriodicTimer? _pollTimer;
         private readonly HashSet<int> _pedidosMesaCambiada = new(); // Pedidos ya detectados con cambio de mesa
-        private readonly HashSet<(int MesaAnterior, int MesaNueva)> _cambiosMesaAnunciadosMesa = new();
+        private readonly HashSet<(int Pedido, int MesaAnterior, int MesaNueva)> _cambiosMesaAnunciadosMesa = new();
 
         private bool PuedeSonar() => (DateTime.UtcNow - _ultimoSonidoUtc) >= _gap;
 
@@ -50,14 +50,16 @@ namespace MonitorCocina7.Components.Pages
         {
             EstadoGlobalService.OnPedidosActualizados += OnPedidosActualizados;
             await CargarPedidosAsync();
+            if (_cts.IsCancellationRequested) return; // la página se cerró durante la primera carga
 
             // ✅ Nos suscribimos al evento detallado
             EstadoGlobalService.OnNuevosPedidos += OnNuevosPedidosDetalle;
 
             EstadoGlobalService.OnCambiosMesa += OnCambiosMesa;
 
-            // Polls every 3 s in the background. The loop ends through _cts when the page is
-            // disposed, and WaitForNextTickAsync then throws OperationCanceledException.
+            // Polls every 3 s in the background. Each load runs on the renderer's dispatcher, so the
+            // handlers it raises never run at the same time. The loop ends through _cts when the
+            // page is disposed, and WaitForNextTickAsync then throws OperationCanceledException.
             _pollTimer = new PeriodicTimer(TimeSpan.FromSeconds(3));
 
             Task.Run(async () =>
@@ -66,7 +68,7 @@ namespace MonitorCocina7.Components.Pages
                 {
                     while (await _pollTimer.WaitForNextTickAsync(_cts.Token))
                     {
-                        await CargarPedidosAsync();
+                        await InvokeAsync(CargarPedidosAsync);
                         await InvokeAsync(StateHasChanged); // para que se refresque la UI
                     }
                 }
@@ -114,7 +116,7 @@ namespace MonitorCocina7.Components.Pages
 
         /// <summary>
         /// This is async void because it is an event handler. An exception thrown by
-        /// AnnounceOrderAsync is not caught here and does not reach whoever raised the event.
+        /// AnnounceOrderAsync is caught here and shown as an error notification.
         /// </summary>
         private async void OnNuevosPedidosDetalle(IReadOnlyList<MonitorCocinaDTO> altas)
         {
@@ -150,9 +152,15 @@ namespace MonitorCocina7.Components.Pages
                 if (!PuedeSonar()) continue;
                 _ultimoSonidoUtc = DateTime.UtcNow;
 
-                await SoundService.AnnounceOrderAsync(g.Mesa, g.Pedido, g.Lineas, cfg);
-                // The order is marked only after its announcement completes. If it throws, the
-                // order stays unmarked and the rest of the loop does not run.
+                try
+                {
+                    await SoundService.AnnounceOrderAsync(g.Mesa, g.Pedido, g.Lineas, cfg);
+                }
+                catch (Exception ex)
+                {
+                    EstadoGlobalService.Notificar("❌ Error al anunciar el pedido: " + ex.Message, "error");
+                }
+                // The order is marked once its announcement has been tried, even if it failed.
                 _pedidosAnunciados.Add(g.Pedido);
             }
         }
@@ -252,8 +260,8 @@ namespace MonitorCocina7.Components.Pages
         }
 
         /// <summary>
-        /// Lines are sent one at a time. Because ActualizarEstadoAsync catches its own exceptions,
-        /// the "finalizado" toast is shown even when some lines failed.
+        /// Lines are sent one at a time. ActualizarEstadoAsync reports each failed line itself, and
+        /// the "finalizado" toast is shown only when every line reached Elaborado.
         /// </summary>
         private async Task OnConfirmarFinalizarPedido(bool confirmado)
         {
@@ -274,7 +282,8 @@ namespace MonitorCocina7.Components.Pages
                     await ActualizarEstadoAsync(linea, "Elaborado"); // marcar todo como elaborado
                 }
 
-                EstadoGlobalService.Notificar($"🍽️ Pedido #{pedidoSeleccionadoId} finalizado", "success");
+                if (lineasPedido.All(l => l.Estado == "Elaborado"))
+                    EstadoGlobalService.Notificar($"🍽️ Pedido #{pedidoSeleccionadoId} finalizado", "success");
             }
             catch (Exception ex)
             {
@@ -298,7 +307,8 @@ namespace MonitorCocina7.Components.Pages
                 }
 
                 _mostrarModal = false;
-                EstadoGlobalService.Notificar($"🍽️ Pedido #{pedidoSeleccionadoId} finalizado", "success");
+                if (lineasPedido.All(l => l.Estado == "Elaborado"))
+                    EstadoGlobalService.Notificar($"🍽️ Pedido #{pedidoSeleccionadoId} finalizado", "success");
             }
             catch (Exception ex)
             {
@@ -333,6 +343,7 @@ namespace MonitorCocina7.Components.Pages
                      .Replace("horas", "h")
                      .Replace("hora", "h")
                      .Replace("minutos", "m")
+                     .Replace("minuto", "m")
                      .Replace("min", "m");
 
             // Limpia espacios dobles
@@ -386,7 +397,7 @@ namespace MonitorCocina7.Components.Pages
             var gruposPorMesa = cambios
                 .GroupBy(c => (c.mesaAnterior, c.mesaNueva))
                 .Select(g => new { MesaAnterior = g.Key.mesaAnterior, MesaNueva = g.Key.mesaNueva, PedidoEjemplo = g.First().nrPedido })
-                .Where(g => !_cambiosMesaAnunciadosMesa.Contains((g.MesaAnterior, g.MesaNueva)))
+                .Where(g => !_cambiosMesaAnunciadosMesa.Contains((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva)))
                 .ToList();
 
             if (gruposPorMesa.Count == 0) return;
@@ -397,10 +408,17 @@ namespace MonitorCocina7.Components.Pages
                 _ultimoSonidoUtc = DateTime.UtcNow;
 
                 // 🔊 Anunciar cambio de mesa
-                await SoundService.AnnounceMesaChangeAsync(g.MesaAnterior, g.MesaNueva, g.PedidoEjemplo, cfg);
+                try
+                {
+                    await SoundService.AnnounceMesaChangeAsync(g.MesaAnterior, g.MesaNueva, g.PedidoEjemplo, cfg);
+                }
+                catch (Exception ex)
+                {
+                    EstadoGlobalService.Notificar("❌ Error al anunciar el cambio de mesa: " + ex.Message, "error");
+                }
 
                 // Marcar como anunciado
-                _cambiosMesaAnunciadosMesa.Add((g.MesaAnterior, g.MesaNueva));
+                _cambiosMesaAnunciadosMesa.Add((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva));
 
                 // 🔔 Toast informativo
                 EstadoGlobalService.Notificar($"🔄 El pedido de la mesa {g.MesaAnterior} pasa a la mesa {g.MesaNueva}", "info");

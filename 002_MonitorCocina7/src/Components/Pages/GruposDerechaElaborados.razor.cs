@@ -40,6 +40,7 @@ namespace MonitorCocina7.Components.Pages
         protected override async Task OnInitializedAsync()
         {
             await CargarPedidosAsync(FechaFiltro);
+            if (_cts.IsCancellationRequested) return; // la vista se cerró durante la primera carga
             DecidirYArrancarModo(FechaFiltro);
         }
 
@@ -108,7 +109,8 @@ namespace MonitorCocina7.Components.Pages
                         {
                             try
                             {
-                                await CargarPedidosAsync(null);
+                                // En el hilo del renderizador; un tic que llega justo al cambiar de modo no carga
+                                await InvokeAsync(() => timerLocal == _pollTimer ? CargarPedidosAsync(null) : Task.CompletedTask);
                             }
                             catch (OperationCanceledException)
                             {
@@ -165,9 +167,10 @@ namespace MonitorCocina7.Components.Pages
             }
             else
             {
-                // On failure the table shows mensaje again, which still holds the last success
-                // time or the initial text.
+                // On failure the table shows the error message instead of the last success time.
                 datosCargados = false;
+                mensaje = resultado.MensajeError;
+                await InvokeAsync(StateHasChanged);
             }
         }
 
@@ -199,14 +202,19 @@ namespace MonitorCocina7.Components.Pages
         {
             try
             {
-                await MonitorService.CambiarEstadoPedidoAsync(pedido, "Sigue");
                 // The local state changes only after the service call succeeds; on failure it
-                // stays as it was and the error is only logged.
+                // stays as it was and an error notification is shown.
+                if (!await MonitorService.CambiarEstadoPedidoAsync(pedido, "Sigue"))
+                {
+                    EstadoGlobalService.Notificar("❌ No se pudo actualizar el estado en servidor.", "error");
+                    return;
+                }
                 pedido.Estado = "Sigue";
             }
             catch (Exception ex)
             {
                 Console.WriteLine("❌ Error al marcar como elaborado: " + ex.Message);
+                EstadoGlobalService.Notificar("❌ Error al cambiar estado: " + ex.Message, "error");
             }
         }
 

@@ -332,6 +332,7 @@ namespace MonitorCocina7.Components.Pages
         protected override async Task OnInitializedAsync()
         {
             await CargarPedidosAsync();
+            if (_cts.IsCancellationRequested) return; // la vista se cerró durante la primera carga
 
             _pollTimer = new PeriodicTimer(TimeSpan.FromSeconds(1));
 
@@ -341,11 +342,12 @@ namespace MonitorCocina7.Components.Pages
                 {
                     while (await _pollTimer.WaitForNextTickAsync(_cts.Token))
                     {
-                        await CargarPedidosAsync();
+                        await InvokeAsync(CargarPedidosAsync);
                         await InvokeAsync(StateHasChanged);
                     }
                 }
                 catch (OperationCanceledException) { }
+                catch (ObjectDisposedException) { }
             }, _cts.Token);
         }
 

@@ -55,10 +55,10 @@ namespace MonitorCocina7.Components.Pages
 
 
         /// <summary>
-        /// These are table-change pairs already announced. The set only grows while the component
-        /// lives.
+        /// These are table changes already announced, one per order and table pair. The set only
+        /// grows while the component lives.
         /// </summary>
-        private readonly HashSet<(int mesaAnterior, int mesaNueva)> _cambiosMesaAnunciadosMesa = new();
+        private readonly HashSet<(int nrPedido, int mesaAnterior, int mesaNueva)> _cambiosMesaAnunciadosMesa = new();
 
 
         protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
@@ -529,6 +529,7 @@ namespace MonitorCocina7.Components.Pages
             EstadoGlobalService.OnPedidosActualizados += OnPedidosActualizados;
 
             await CargarPedidosAsync();
+            if (_cts.IsCancellationRequested) return; // la vista se cerró durante la primera carga
 
             EstadoGlobalService.OnNuevosPedidos += OnNuevosPedidosDetalle;
             EstadoGlobalService.OnCambiosMesa += OnCambiosMesa;
@@ -546,13 +547,15 @@ namespace MonitorCocina7.Components.Pages
                     // of the loop.
                     while (await _pollTimer.WaitForNextTickAsync(_cts.Token))
                     {
-                        await CargarPedidosAsync();
-                        // The loop runs on a thread-pool thread, so the repaint has to go through
-                        // InvokeAsync to reach the renderer's context.
+                        // The loop runs on a thread-pool thread, so the load and the repaint go
+                        // through InvokeAsync to reach the renderer's context, and so do the
+                        // handlers the load raises.
+                        await InvokeAsync(CargarPedidosAsync);
                         await InvokeAsync(StateHasChanged);
                     }
                 }
                 catch (OperationCanceledException) { }
+                catch (ObjectDisposedException) { }
             }, _cts.Token);
         }
 
@@ -614,10 +617,16 @@ namespace MonitorCocina7.Components.Pages
                 _ultimoSonidoUtc = DateTime.UtcNow;
 
                 // Un ÚNICO anuncio por pedido
-                await SoundService.AnnounceOrderAsync(g.Mesa, g.NrPedido, g.Lineas, cfg);
+                try
+                {
+                    await SoundService.AnnounceOrderAsync(g.Mesa, g.NrPedido, g.Lineas, cfg);
+                }
+                catch (Exception ex)
+                {
+                    EstadoGlobalService.Notificar("❌ Error al anunciar el pedido: " + ex.Message, "error");
+                }
 
-                // The order is marked only after its announcement returns. An exception thrown by
-                // the sound service therefore leaves the order eligible again.
+                // The order is marked once its announcement has been tried, even if it failed.
                 _pedidosAnunciados.Add(g.NrPedido);
             }
         }
@@ -776,11 +785,13 @@ namespace MonitorCocina7.Components.Pages
             });
 
             // The updates run concurrently, and each failure is reported on its own. The summary
-            // below counts the whole lot, not only the lines that succeeded.
+            // below counts only the lines that succeeded, whose state ActualizarEstadoAsync changed.
+            var antes = _loteAConfirmar.Select(p => p.Estado).ToList();
             await Task.WhenAll(tasks);
+            var hechas = _loteAConfirmar.Where((p, i) => p.Estado != antes[i]).Count();
 
             EstadoGlobalService.Notificar(
-                $"🔁 Se actualizaron {_loteAConfirmar.Count} producto(s) al siguiente estado en el grupo \"{_grupoConfirm}\".",
+                $"🔁 Se actualizaron {hechas} producto(s) al siguiente estado en el grupo \"{_grupoConfirm}\".",
                 "success");
 
             // (Los recargas/polls traerán el nuevo estado desde el servidor)
@@ -790,9 +801,9 @@ namespace MonitorCocina7.Components.Pages
 
 
         /// <summary>
-        /// This announces at most once per (previous table, new table) pair. The pair set is never
-        /// pruned, so the same move is not announced again while this component lives, even for a
-        /// different order.
+        /// This announces at most once per (previous table, new table) pair of each order. The set
+        /// is never pruned, so the same order's move is not announced again while this component
+        /// lives; a different order's move between the same tables is.
         /// </summary>
         private async void OnCambiosMesa(IReadOnlyList<(int nrPedido, int mesaAnterior, int mesaNueva)> cambios)
         {
@@ -805,7 +816,7 @@ namespace MonitorCocina7.Components.Pages
             var unicos = cambios
                 .GroupBy(c => (c.mesaAnterior, c.mesaNueva))
                 .Select(g => new { g.Key.mesaAnterior, g.Key.mesaNueva, ejemploNr = g.First().nrPedido })
-                .Where(x => !_cambiosMesaAnunciadosMesa.Contains((x.mesaAnterior, x.mesaNueva)))
+                .Where(x => !_cambiosMesaAnunciadosMesa.Contains((x.ejemploNr, x.mesaAnterior, x.mesaNueva)))
                 .ToList();
 
             if (unicos.Count == 0) return;
@@ -820,10 +831,17 @@ namespace MonitorCocina7.Components.Pages
                 _ultimoSonidoUtc = DateTime.UtcNow;
 
                 // Reproducción del sonido (una sola vez)
-                await SoundService.AnnounceMesaChangeAsync(x.mesaAnterior, x.mesaNueva, x.ejemploNr, cfg);
+                try
+                {
+                    await SoundService.AnnounceMesaChangeAsync(x.mesaAnterior, x.mesaNueva, x.ejemploNr, cfg);
+                }
+                catch (Exception ex)
+                {
+                    EstadoGlobalService.Notificar("❌ Error al anunciar el cambio de mesa: " + ex.Message, "error");
+                }
 
                 // Marcar como anunciado
-                _cambiosMesaAnunciadosMesa.Add((x.mesaAnterior, x.mesaNueva));
+                _cambiosMesaAnunciadosMesa.Add((x.ejemploNr, x.mesaAnterior, x.mesaNueva));
 
                 // Notificación única
                 EstadoGlobalService.Notificar($"🔄 El pedido de la mesa {x.mesaAnterior} pasa a la mesa {x.mesaNueva}", "info");

@@ -320,6 +320,7 @@ namespace MonitorCocina7.Components.Pages
         protected override async Task OnInitializedAsync()
         {
             await CargarPedidosAsync(FechaFiltro);
+            if (_cts.IsCancellationRequested) return; // la vista se cerró durante la primera carga
             DecidirYArrancarModo(FechaFiltro);
         }
 
@@ -376,9 +377,10 @@ namespace MonitorCocina7.Components.Pages
                 // WaitForNextTickAsync returns false and the loop ends, while a replacement timer
                 // starts its own loop.
                 var timerLocal = _pollTimer; // capturamos referencia local para el loop
-                // The loop runs off the render thread, so the refresh inside CargarPedidosAsync
-                // goes through InvokeAsync. Each tick awaits the whole load before waiting again,
-                // so one loop never runs two loads at once.
+                // The loop runs off the render thread, so each load is run through InvokeAsync on
+                // the renderer's context, where a tick that fired just before a mode change sees
+                // the new timer and loads nothing. Each tick awaits the whole load before waiting
+                // again, so one loop never runs two loads at once.
                 _ = Task.Run(async () =>
                 {
                     try
@@ -390,7 +392,7 @@ namespace MonitorCocina7.Components.Pages
                             try
                             {
                                 // Forzar real en la llamada de polling
-                                await CargarPedidosAsync(null);
+                                await InvokeAsync(() => timerLocal == _pollTimer ? CargarPedidosAsync(null) : Task.CompletedTask);
                             }
                             catch (OperationCanceledException)
                             {
@@ -456,6 +458,8 @@ namespace MonitorCocina7.Components.Pages
             else
             {
                 datosCargados = false;
+                error = resultado.MensajeError;
+                await InvokeAsync(StateHasChanged);
             }
         }
 
@@ -479,18 +483,24 @@ namespace MonitorCocina7.Components.Pages
 
         /// <summary>
         /// The local state changes to "Sigue" only after the service call succeeds. Live filtering
-        /// then hides the row on the next render. If the call fails, the row stays as it was.
+        /// then hides the row on the next render. If the call fails, the row stays as it was and
+        /// an error notification is shown.
         /// </summary>
         private async Task MarcarComoPendiente(MonitorCocinaDTO pedido)
         {
             try
             {
-                await MonitorService.CambiarEstadoPedidoAsync(pedido, "Sigue");
+                if (!await MonitorService.CambiarEstadoPedidoAsync(pedido, "Sigue"))
+                {
+                    EstadoGlobalService.Notificar("❌ No se pudo actualizar el estado en servidor.", "error");
+                    return;
+                }
                 pedido.Estado = "Sigue";
             }
             catch (Exception ex)
             {
                 Console.WriteLine($"❌ Error al marcar como elaborado: {ex.Message}");
+                EstadoGlobalService.Notificar("❌ Error al cambiar estado: " + ex.Message, "error");
             }
         }
 

@@ -108,7 +108,7 @@ namespace MonitorCocina7.Components.Pages
                     foreach (var p in mesa.Productos)
                     {
                         string tiempo = MonitorHelper.CalcularTiempoTranscurrido(p.Fecha, p.Hora, out string estado);
-                        string clase = "";
+                        string clase = p.Estado?.Trim().Equals("Procesando", StringComparison.OrdinalIgnoreCase) == true ? "mc-procesando" : estado;
                         __builder.OpenElement(24, "tr");
                         __builder.AddAttribute(25, "class", clase);
                         __builder.OpenElement(26, "td");
@@ -158,12 +158,14 @@ namespace MonitorCocina7.Components.Pages
         {
             // 1ª carga
             await CargarPedidosAsync();
+            if (_cts.IsCancellationRequested) return; // la vista se cerró durante la primera carga
 
             // Polling cada 1 s
             _pollTimer = new PeriodicTimer(TimeSpan.FromSeconds(1));
 
-            // The polling loop runs off the render thread. Each round awaits the load before
-            // waiting for the next tick, so loads never overlap. A load that retries can take
+            // The polling loop runs off the render thread, so the load runs through InvokeAsync on
+            // the renderer's context. Each round awaits the load before waiting for the next tick,
+            // so loads never overlap. A load that retries can take
             // several seconds, and PeriodicTimer then yields at most one pending tick instead of a
             // backlog.
             _ = Task.Run(async () =>
@@ -175,7 +177,7 @@ namespace MonitorCocina7.Components.Pages
                     // cancelled in DisposeAsync.
                     while (await _pollTimer.WaitForNextTickAsync(_cts.Token))
                     {
-                        await CargarPedidosAsync();
+                        await InvokeAsync(CargarPedidosAsync);
                         // StateHasChanged must run on the renderer's dispatcher, so it is
                         // marshalled with InvokeAsync from this background task.
                         await InvokeAsync(StateHasChanged);
@@ -207,8 +209,8 @@ namespace MonitorCocina7.Components.Pages
         }
 
         /// <summary>
-        /// On failure, pedidos and the error text are left as they were, so the panel keeps showing
-        /// the last good list instead of blanking.
+        /// On failure, pedidos is left as it was, but the panel shows the error text until a later
+        /// load succeeds.
         /// </summary>
         private async Task CargarPedidosAsync()
         {
@@ -241,6 +243,7 @@ namespace MonitorCocina7.Components.Pages
             else
             {
                 datosCargados = false;
+                error = resultado.MensajeError;
             }
         }
         public async ValueTask DisposeAsync()

@@ -40,7 +40,7 @@ namespace MonitorCocina7.Components.Pages
 
         // Evita repetir el mismo aviso mientras el pedido siga presente
         private readonly HashSet<int> _pedidosAnunciados = new();
-        private readonly HashSet<(int antes, int nueva)> _cambiosMesaAnunciadosMesa = new();
+        private readonly HashSet<(int pedido, int antes, int nueva)> _cambiosMesaAnunciadosMesa = new();
 
         // --- Polling periódico independiente ---
         private readonly CancellationTokenSource _cts = new();
@@ -75,6 +75,7 @@ namespace MonitorCocina7.Components.Pages
             // already reaches OnPedidosActualizados and fills the list.
             EstadoGlobalService.OnPedidosActualizados += OnPedidosActualizados;
             await CargarPedidosAsync();
+            if (_cts.IsCancellationRequested) return; // la vista se cerró durante la primera carga
 
             EstadoGlobalService.OnNuevosPedidos += OnNuevosPedidosDetalle;
             EstadoGlobalService.OnCambiosMesa += OnCambiosMesa;
@@ -85,17 +86,18 @@ namespace MonitorCocina7.Components.Pages
             {
                 try
                 {
-                    // The loop runs on a pool thread, so the re-render has to go through
-                    // InvokeAsync. CargarPedidosAsync runs here off the renderer context, and with
-                    // three attempts 1500 ms apart one pass can take several seconds; ticks that
-                    // fall due meanwhile do not pile up.
+                    // The loop runs on a pool thread, so the load and the re-render go through
+                    // InvokeAsync, and the handlers the load raises run on the renderer context.
+                    // With three attempts 1500 ms apart one pass can take several seconds; ticks
+                    // that fall due meanwhile do not pile up.
                     while (await _pollTimer.WaitForNextTickAsync(_cts.Token))
                     {
-                        await CargarPedidosAsync();
+                        await InvokeAsync(CargarPedidosAsync);
                         await InvokeAsync(StateHasChanged);
                     }
                 }
                 catch (OperationCanceledException) { /* apagado normal */ }
+                catch (ObjectDisposedException) { /* apagado normal */ }
             }, _cts.Token);
         }
 
@@ -136,7 +138,7 @@ namespace MonitorCocina7.Components.Pages
             var vivos = pedidos.Select(p => p.NrPedido).ToHashSet();
             // Only orders still present stay marked as announced, so an order that leaves and
             // comes back is announced again. The set of table moves is never pruned, so each
-            // (before, after) pair is spoken once for the life of the component.
+            // order's (before, after) move is spoken once for the life of the component.
             _pedidosAnunciados.RemoveWhere(id => !vivos.Contains(id));
 
             _ = InvokeAsync(StateHasChanged);
@@ -144,7 +146,7 @@ namespace MonitorCocina7.Components.Pages
 
         /// <summary>
         /// This is async void because it is an event handler. An exception thrown by SoundService
-        /// is not caught here.
+        /// is caught here and shown as an error notification.
         /// </summary>
         private async void OnNuevosPedidosDetalle(IReadOnlyList<MonitorCocinaDTO> altas)
         {
@@ -180,7 +182,14 @@ namespace MonitorCocina7.Components.Pages
                 if (!PuedeSonar()) continue;
 
                 _ultimoSonidoUtc = DateTime.UtcNow;
-                await SoundService.AnnounceOrderAsync(g.Mesa, g.NrPedido, g.Lineas, cfg);
+                try
+                {
+                    await SoundService.AnnounceOrderAsync(g.Mesa, g.NrPedido, g.Lineas, cfg);
+                }
+                catch (Exception ex)
+                {
+                    EstadoGlobalService.Notificar("❌ Error al anunciar el pedido: " + ex.Message, "error");
+                }
                 _pedidosAnunciados.Add(g.NrPedido);
             }
         }
@@ -198,7 +207,7 @@ namespace MonitorCocina7.Components.Pages
             var grupos = cambios
                 .GroupBy(c => (c.antes, c.nueva))
                 .Select(g => new { MesaAnterior = g.Key.antes, MesaNueva = g.Key.nueva, PedidoEjemplo = g.First().pedido })
-                .Where(g => !_cambiosMesaAnunciadosMesa.Contains((g.MesaAnterior, g.MesaNueva)))
+                .Where(g => !_cambiosMesaAnunciadosMesa.Contains((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva)))
                 .ToList();
 
             if (grupos.Count == 0) return;
@@ -208,8 +217,15 @@ namespace MonitorCocina7.Components.Pages
                 if (!PuedeSonar()) continue;
 
                 _ultimoSonidoUtc = DateTime.UtcNow;
-                await SoundService.AnnounceMesaChangeAsync(g.MesaAnterior, g.MesaNueva, g.PedidoEjemplo, cfg);
-                _cambiosMesaAnunciadosMesa.Add((g.MesaAnterior, g.MesaNueva));
+                try
+                {
+                    await SoundService.AnnounceMesaChangeAsync(g.MesaAnterior, g.MesaNueva, g.PedidoEjemplo, cfg);
+                }
+                catch (Exception ex)
+                {
+                    EstadoGlobalService.Notificar("❌ Error al anunciar el cambio de mesa: " + ex.Message, "error");
+                }
+                _cambiosMesaAnunciadosMesa.Add((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva));
                 EstadoGlobalService.Notificar($"🔄 El pedido de la mesa {g.MesaAnterior} pasa a la mesa {g.MesaNueva}", "info");
             }
         }
@@ -298,14 +314,16 @@ namespace MonitorCocina7.Components.Pages
             if (!confirmado || _loteAConfirmar.Count == 0)
                 return;
 
-            // The updates run concurrently. The total reported afterwards counts the batch, not
-            // how many succeeded, because failures only raise their own error notification.
+            // The updates run concurrently. The total reported afterwards counts the lines whose
+            // state changed, since ActualizarEstadoAsync changes a line only once the server accepts.
+            var antes = _loteAConfirmar.Select(p => p.Estado).ToList();
             await Task.WhenAll(
                 _loteAConfirmar.Select(p => ActualizarEstadoAsync(p, CalcularSiguienteEstado(p.Estado))));
+            var hechas = _loteAConfirmar.Where((p, i) => p.Estado != antes[i]).Count();
 
             var labelMesa = _mesaConfirm == 0 ? "Barra" : $"Mesa {_mesaConfirm}";
             EstadoGlobalService.Notificar(
-                $"🔁 Se actualizaron {_loteAConfirmar.Count} producto(s) al siguiente estado en {labelMesa}.",
+                $"🔁 Se actualizaron {hechas} producto(s) al siguiente estado en {labelMesa}.",
                 "success");
 
             _loteAConfirmar.Clear();

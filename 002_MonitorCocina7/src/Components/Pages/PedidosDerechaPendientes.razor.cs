@@ -153,6 +153,7 @@ namespace MonitorCocina7.Components.Pages
             // initialization already has data. A failed load leaves datosCargados false and the
             // "Cargando pedidos..." message visible until a later tick succeeds.
             await CargarPedidosAsync();
+            if (_cts.IsCancellationRequested) return; // la vista se cerró durante la primera carga
 
             _pollTimer = new PeriodicTimer(TimeSpan.FromSeconds(1));
             _ = Task.Run(async () =>
@@ -160,17 +161,18 @@ namespace MonitorCocina7.Components.Pages
                 try
                 {
                     // WaitForNextTickAsync returns false once the timer is disposed, and throws
-                    // OperationCanceledException once _cts is cancelled. Either way the loop ends
-                    // quietly after disposal.
+                    // OperationCanceledException once _cts is cancelled, or ObjectDisposedException
+                    // once it is disposed. Either way the loop ends quietly after disposal.
                     while (await _pollTimer.WaitForNextTickAsync(_cts.Token))
                     {
-                        await CargarPedidosAsync();
-                        // The loop runs off the renderer's context via Task.Run, so
+                        // The loop runs off the renderer's context via Task.Run, so the load and
                         // StateHasChanged must be marshalled through InvokeAsync.
+                        await InvokeAsync(CargarPedidosAsync);
                         await InvokeAsync(StateHasChanged);
                     }
                 }
                 catch (OperationCanceledException) { }
+                catch (ObjectDisposedException) { }
             }, _cts.Token);
         }
 

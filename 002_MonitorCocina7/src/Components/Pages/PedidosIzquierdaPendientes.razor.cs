@@ -61,7 +61,7 @@ namespace MonitorCocina7.Components.Pages
         /// set is never pruned, so a given pair is announced once for the life of the component,
         /// even for a different order.
         /// </summary>
-        private readonly HashSet<(int mesaAnt, int mesaNueva)> _cambiosMesaAnunciadosMesa = new();
+        private readonly HashSet<(int pedidoId, int mesaAnt, int mesaNueva)> _cambiosMesaAnunciadosMesa = new();
 
         // Auto-refresco
         private PeriodicTimer? _pollTimer;
@@ -548,6 +548,7 @@ namespace MonitorCocina7.Components.Pages
             EstadoGlobalService.OnPedidosActualizados += OnPedidosActualizados;
 
             await CargarPedidosAsync();
+            if (_cts.IsCancellationRequested) return; // la vista se cerró durante la primera carga
 
             // These two handlers are attached only after the first load. Anything raised during
             // that load is not announced.
@@ -556,7 +557,8 @@ namespace MonitorCocina7.Components.Pages
 
             // Auto-refresco cada 3s con cancelación limpia
             _pollTimer = new PeriodicTimer(TimeSpan.FromSeconds(3));
-            // The loop runs on the thread pool, so any UI update must go through InvokeAsync.
+            // The loop runs on the thread pool, so the load and any UI update go through
+            // InvokeAsync, and the handlers the load raises run on the renderer context.
             // Cancelling _cts ends the wait with OperationCanceledException, which is swallowed
             // here.
             _ = Task.Run(async () =>
@@ -567,11 +569,12 @@ namespace MonitorCocina7.Components.Pages
                     // never overlap, but the real interval can stretch past 3 s.
                     while (await _pollTimer.WaitForNextTickAsync(_cts.Token))
                     {
-                        await CargarPedidosAsync();       // refresca la VM (dispara OnPedidosActualizados → OnNuevosPedidosDetalle → TTS)
+                        await InvokeAsync(CargarPedidosAsync); // refresca la VM (dispara OnPedidosActualizados → OnNuevosPedidosDetalle → TTS)
                         await InvokeAsync(StateHasChanged); // opcional; el store a veces ya re-renderiza
                     }
                 }
                 catch (OperationCanceledException) { }
+                catch (ObjectDisposedException) { }
             }, _cts.Token);
         }
 
@@ -653,9 +656,15 @@ namespace MonitorCocina7.Components.Pages
                 if (PuedeSonar())
                 {
                     _ultimoSonidoUtc = DateTime.UtcNow;
-                    await SoundService.AnnounceOrderAsync(p.Mesa, p.Pedido, p.Lineas, cfg);
-                    // The order is marked only after the announcement call returns. If it throws,
-                    // the order stays unmarked.
+                    try
+                    {
+                        await SoundService.AnnounceOrderAsync(p.Mesa, p.Pedido, p.Lineas, cfg);
+                    }
+                    catch (Exception ex)
+                    {
+                        EstadoGlobalService.Notificar("❌ Error al anunciar el pedido: " + ex.Message, "error");
+                    }
+                    // The order is marked once the announcement has been tried, even if it failed.
                     _pedidosAnunciados.Add(p.Pedido);
                 }
             }
@@ -672,7 +681,7 @@ namespace MonitorCocina7.Components.Pages
             var items = cambios
                 .GroupBy(c => (c.mesaAnt, c.mesaNueva))
                 .Select(g => new { MesaAnterior = g.Key.mesaAnt, MesaNueva = g.Key.mesaNueva, PedidoEjemplo = g.First().pedidoId })
-                .Where(g => !_cambiosMesaAnunciadosMesa.Contains((g.MesaAnterior, g.MesaNueva)))
+                .Where(g => !_cambiosMesaAnunciadosMesa.Contains((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva)))
                 .ToList();
 
             if (items.Count == 0) return;
@@ -682,8 +691,15 @@ namespace MonitorCocina7.Components.Pages
                 if (PuedeSonar())
                 {
                     _ultimoSonidoUtc = DateTime.UtcNow;
-                    await SoundService.AnnounceMesaChangeAsync(g.MesaAnterior, g.MesaNueva, g.PedidoEjemplo, cfg);
-                    _cambiosMesaAnunciadosMesa.Add((g.MesaAnterior, g.MesaNueva));
+                    try
+                    {
+                        await SoundService.AnnounceMesaChangeAsync(g.MesaAnterior, g.MesaNueva, g.PedidoEjemplo, cfg);
+                    }
+                    catch (Exception ex)
+                    {
+                        EstadoGlobalService.Notificar("❌ Error al anunciar el cambio de mesa: " + ex.Message, "error");
+                    }
+                    _cambiosMesaAnunciadosMesa.Add((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva));
                     EstadoGlobalService.Notificar($"🔄 El pedido de la mesa {g.MesaAnterior} pasa a la mesa {g.MesaNueva}", tipo: "info");
 
                 }
@@ -775,12 +791,15 @@ namespace MonitorCocina7.Components.Pages
 
             // Los productos en Procesando pasan a Elaborado;
             // el resto pasa a Procesando
+            var antes = _loteAConfirmar.Select(p => p.Estado).ToList();
             await Task.WhenAll(_loteAConfirmar.Select(p =>
                 ActualizarEstadoAsync(p, CalcularSiguienteEstado(p.Estado))));
+            var hechas = _loteAConfirmar.Where((p, i) => p.Estado != antes[i]).Count();
 
             var zona = (_mesaConfirm == 0) ? "Barra" : $"Mesa {_mesaConfirm}";
-            // The count is the number of lines attempted, including any that failed.
-            EstadoGlobalService.Notificar($"🔁 Se actualizaron {_loteAConfirmar.Count} producto(s) al siguiente estado en {zona} (Pedido {_pedidoConfirm}).", "success");
+            // The count is the number of lines the server accepted; ActualizarEstadoAsync
+            // changes a line only then.
+            EstadoGlobalService.Notificar($"🔁 Se actualizaron {hechas} producto(s) al siguiente estado en {zona} (Pedido {_pedidoConfirm}).", "success");
 
             // The lot is cleared so that a second confirmation without reopening the dialog does
             // nothing.

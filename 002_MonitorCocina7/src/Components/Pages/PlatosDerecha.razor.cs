@@ -148,6 +148,7 @@ namespace MonitorCocina7.Components.Pages
         protected override async Task OnInitializedAsync()
         {
             await CargarPedidosAsync();
+            if (_cts.IsCancellationRequested) return; // la vista se cerró durante la primera carga
 
             // Temporizador: re-hidrata cada segundo
             _pollTimer = new PeriodicTimer(TimeSpan.FromSeconds(1));
@@ -164,10 +165,10 @@ namespace MonitorCocina7.Components.Pages
                     // are caught below so the loop ends quietly during DisposeAsync.
                     while (await _pollTimer.WaitForNextTickAsync(_cts.Token))
                     {
-                        // This runs off the Blazor sync context, so pedidos, error and
-                        // datosCargados are written from a pool thread. Only the StateHasChanged
-                        // call is marshalled back through InvokeAsync.
-                        await CargarPedidosAsync();              // consulta al WS
+                        // This runs off the Blazor sync context, so the load is marshalled through
+                        // InvokeAsync too, and pedidos, error and datosCargados are written on the
+                        // renderer's context.
+                        await InvokeAsync(CargarPedidosAsync);   // consulta al WS
                         // Without InvokeAsync, calling StateHasChanged from this thread would
                         // throw, because rendering must happen on the renderer's dispatcher.
                         await InvokeAsync(StateHasChanged);      // refresca UI en el hilo UI
@@ -203,15 +204,14 @@ namespace MonitorCocina7.Components.Pages
                 // rendered instead of the status message.
                 pedidos = resultado.Valor ?? new();
                 datosCargados = true;
-                // The status text keeps the time of the last successful load. It shows only when a
-                // later load fails and datosCargados turns false.
                 error = $"Pedidos actualizados ({DateTime.Now:HH:mm:ss})";
             }
             else
             {
-                // On failure the table shows the last message in error instead of rows. The
-                // previous pedidos list is kept but is not rendered while datosCargados is false.
+                // On failure the table shows the error message instead of rows. The previous
+                // pedidos list is kept but is not rendered while datosCargados is false.
                 datosCargados = false;
+                error = resultado.MensajeError;
             }
         }
 
@@ -243,14 +243,18 @@ namespace MonitorCocina7.Components.Pages
                 // Only after the service call succeeds is the local copy updated. The "Elaborado"
                 // filter then drops the dish at the next render, and the next poll replaces the
                 // list anyway.
-                await MonitorService.CambiarEstadoPedidoAsync(pedido, "Sigue");
+                if (!await MonitorService.CambiarEstadoPedidoAsync(pedido, "Sigue"))
+                {
+                    EstadoGlobalService.Notificar("❌ No se pudo actualizar el estado en servidor.", "error");
+                    return;
+                }
                 pedido.Estado = "Sigue";
             }
             catch (Exception ex)
             {
-                // A failure is only logged; the dish stays in the list and nothing is shown to
-                // staff.
+                // A failure is logged and shown to staff; the dish stays in the list.
                 Console.WriteLine("❌ Error al marcar como pendiente: " + ex.Message);
+                EstadoGlobalService.Notificar("❌ Error al cambiar estado: " + ex.Message, "error");
             }
         }
 

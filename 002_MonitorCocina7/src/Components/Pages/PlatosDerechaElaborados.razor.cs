@@ -54,6 +54,7 @@ namespace MonitorCocina7.Components.Pages
         protected override async Task OnInitializedAsync()
         {
             await CargarPedidosAsync(FechaFiltro);      // refresco inicial
+            if (_cts.IsCancellationRequested) return; // la vista se cerró durante la primera carga
             DecidirYArrancarModo(FechaFiltro);       // sin fecha → en vivo; con fecha → snapshot
         }
 
@@ -104,7 +105,8 @@ namespace MonitorCocina7.Components.Pages
                         {
                             // A failing tick is logged and polling carries on; only cancellation
                             // or disposal stops the loop.
-                            try { await CargarPedidosAsync(null); }
+                            // En el hilo del renderizador; un tic que llega justo al cambiar de modo no carga
+                            try { await InvokeAsync(() => timerLocal == _pollTimer ? CargarPedidosAsync(null) : Task.CompletedTask); }
                             catch (OperationCanceledException) { return; }
                             catch (ObjectDisposedException) { return; }
                             catch (Exception ex)
@@ -150,6 +152,8 @@ namespace MonitorCocina7.Components.Pages
             {
                 // On failure the table shows the error text instead of the last good list.
                 datosCargados = false;
+                error = resultado.MensajeError;
+                await InvokeAsync(StateHasChanged);
             }
         }
 
@@ -174,7 +178,11 @@ namespace MonitorCocina7.Components.Pages
         {
             try
             {
-                await MonitorService.CambiarEstadoPedidoAsync(pedido, "Sigue");
+                if (!await MonitorService.CambiarEstadoPedidoAsync(pedido, "Sigue"))
+                {
+                    EstadoGlobalService.Notificar("❌ No se pudo actualizar el estado en servidor.", "error");
+                    return;
+                }
                 // Updated locally only after the service call succeeds; the next live refresh
                 // replaces it with server data.
                 pedido.Estado = "Sigue";
@@ -182,6 +190,7 @@ namespace MonitorCocina7.Components.Pages
             catch (Exception ex)
             {
                 Console.WriteLine("❌ Error al marcar como elaborado: " + ex.Message);
+                EstadoGlobalService.Notificar("❌ Error al cambiar estado: " + ex.Message, "error");
             }
         }
 

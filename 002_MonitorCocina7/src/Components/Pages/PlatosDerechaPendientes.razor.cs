@@ -116,8 +116,8 @@ namespace MonitorCocina7.Components.Pages
             {
                 foreach (var item in productos)
                 {
-                    // Inside the loop, so the demo warning repeats before every product row.
-                    if (EstadoGlobalService.EsDemo)
+                    // Only before the first product row, so the demo warning shows once.
+                    if (EstadoGlobalService.EsDemo && item == productos[0])
                     {
                         builder.OpenElement(10, "tr");
                         builder.OpenElement(11, "td");
@@ -161,6 +161,7 @@ namespace MonitorCocina7.Components.Pages
         protected override async Task OnInitializedAsync()
         {
             await CargarPedidosAsync();
+            if (_cts.IsCancellationRequested) return; // la vista se cerró durante la primera carga
             _pollTimer = new PeriodicTimer(TimeSpan.FromSeconds(1));
             _ = Task.Run(async () =>
             {
@@ -170,13 +171,14 @@ namespace MonitorCocina7.Components.Pages
                     // swallowed so the loop exits quietly.
                     while (await _pollTimer.WaitForNextTickAsync(_cts.Token))
                     {
-                        await CargarPedidosAsync();
-                        // The poll runs off the renderer's context, so the re-render must be
-                        // marshalled with InvokeAsync.
+                        // The poll runs off the renderer's context, so the load and the re-render
+                        // must be marshalled with InvokeAsync.
+                        await InvokeAsync(CargarPedidosAsync);
                         await InvokeAsync(StateHasChanged);
                     }
                 }
                 catch (OperationCanceledException) { }
+                catch (ObjectDisposedException) { }
             }, _cts.Token);
 
         }

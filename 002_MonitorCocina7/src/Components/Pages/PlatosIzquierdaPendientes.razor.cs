@@ -37,7 +37,7 @@ namespace MonitorCocina7.Components.Pages
         private DateTime _ultimoSonidoUtc = DateTime.MinValue;
 
         private readonly HashSet<int> _pedidosAnunciados = new();
-        private readonly HashSet<(int mesaAnt, int mesaNueva)> _cambiosMesaAnunciadosMesa = new();
+        private readonly HashSet<(int pedido, int mesaAnt, int mesaNueva)> _cambiosMesaAnunciadosMesa = new();
 
         /// <summary>
         /// The render tree is built by hand, so every sequence number must stay a fixed literal
@@ -399,27 +399,29 @@ namespace MonitorCocina7.Components.Pages
             // Estado global
             EstadoGlobalService.OnPedidosActualizados += OnPedidosActualizados;
             await CargarPedidosAsync();
+            if (_cts.IsCancellationRequested) return; // la vista se cerró durante la primera carga
 
             EstadoGlobalService.OnNuevosPedidos += OnNuevosPedidosDetalle;
             EstadoGlobalService.OnCambiosMesa += OnCambiosMesa;
 
             // === Polling directo ===
             _pollTimer = new PeriodicTimer(TimeSpan.FromSeconds(3));
-            // Reloads every 3 seconds on the thread pool. StateHasChanged must go through
-            // InvokeAsync to run on the renderer's context. Cancelling _cts ends the loop through
-            // OperationCanceledException.
+            // Reloads every 3 seconds from the thread pool. The load and StateHasChanged go through
+            // InvokeAsync to run on the renderer's context, and so do the handlers the load raises.
+            // Cancelling _cts ends the loop through OperationCanceledException.
             _ = Task.Run(async () =>
             {
                 try
                 {
                     while (await _pollTimer.WaitForNextTickAsync(_cts.Token))
                     {
-                        await CargarPedidosAsync();
+                        await InvokeAsync(CargarPedidosAsync);
                         await InvokeAsync(StateHasChanged);
 
                     }
                 }
                 catch (OperationCanceledException) { /* cancel */ }
+                catch (ObjectDisposedException) { /* cancel */ }
             }, _cts.Token);
         }
         protected override void OnParametersSet()
@@ -495,14 +497,21 @@ namespace MonitorCocina7.Components.Pages
                 if (!PuedeSonar()) continue;
                 _ultimoSonidoUtc = DateTime.UtcNow;
 
-                await SoundService.AnnounceOrderAsync(grupo.Mesa, grupo.NrPedido, grupo.Lineas, cfg);
+                try
+                {
+                    await SoundService.AnnounceOrderAsync(grupo.Mesa, grupo.NrPedido, grupo.Lineas, cfg);
+                }
+                catch (Exception ex)
+                {
+                    EstadoGlobalService.Notificar("❌ Error al anunciar el pedido: " + ex.Message, "error");
+                }
                 _pedidosAnunciados.Add(grupo.NrPedido);
             }
         }
         /// <summary>
         /// One announcement per previous-to-new table pair, using the first order number in that
-        /// pair as the example. Pairs are never removed from the set, so each pair is spoken at
-        /// most once while this component lives.
+        /// pair as the example. Moves are never removed from the set, so each order's move is
+        /// spoken at most once while this component lives.
         /// </summary>
         private async void OnCambiosMesa(IReadOnlyList<(int NrPedido, int MesaAnterior, int MesaNueva)> cambios)
         {
@@ -516,7 +525,7 @@ namespace MonitorCocina7.Components.Pages
             var agrupadosPendientes = cambios
                 .GroupBy(c => new { c.MesaAnterior, c.MesaNueva }) // un anuncio por transición
                 .Select(g => new { g.Key.MesaAnterior, g.Key.MesaNueva, PedidoEjemplo = g.First().NrPedido })
-                .Where(g => !_cambiosMesaAnunciadosMesa.Contains((g.MesaAnterior, g.MesaNueva)))
+                .Where(g => !_cambiosMesaAnunciadosMesa.Contains((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva)))
                 .ToList();
             // Si no hay nada que decir, salimos
             if (agrupadosPendientes.Count == 0) return;
@@ -529,10 +538,17 @@ namespace MonitorCocina7.Components.Pages
                 _ultimoSonidoUtc = DateTime.UtcNow;
 
                 // Hablar solo 1 vez por Mesa Anterior→Nueva
-                await SoundService.AnnounceMesaChangeAsync(g.MesaAnterior, g.MesaNueva, g.PedidoEjemplo, cfg);
+                try
+                {
+                    await SoundService.AnnounceMesaChangeAsync(g.MesaAnterior, g.MesaNueva, g.PedidoEjemplo, cfg);
+                }
+                catch (Exception ex)
+                {
+                    EstadoGlobalService.Notificar("❌ Error al anunciar el cambio de mesa: " + ex.Message, "error");
+                }
 
                 // Marcar como “ya dicho” para no repetir
-                _cambiosMesaAnunciadosMesa.Add((g.MesaAnterior, g.MesaNueva));
+                _cambiosMesaAnunciadosMesa.Add((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva));
 
                 // Notificación en toast del cambio de mesa
                 EstadoGlobalService.Notificar($"🔄 El pedido de la mesa {g.MesaAnterior} pasa a la mesa {g.MesaNueva}", "info");
@@ -633,9 +649,11 @@ namespace MonitorCocina7.Components.Pages
             if (!confirmado || _loteAConfirmar.Count == 0) return;
 
             // Disparamos los cambios en paralelo (todas las líneas del producto)
+            var antes = _loteAConfirmar.Select(p => p.Estado).ToList();
             await Task.WhenAll(_loteAConfirmar.Select(p => ActualizarEstadoAsync(p, CalcularSiguienteEstado(p.Estado))));
+            var hechas = _loteAConfirmar.Where((p, i) => p.Estado != antes[i]).Count();
 
-            EstadoGlobalService.Notificar($"🔁 Se actualizaron {_loteAConfirmar.Count} línea(s) de \"{_productoConfirmNombre}\" al siguiente estado.", "success");
+            EstadoGlobalService.Notificar($"🔁 Se actualizaron {hechas} línea(s) de \"{_productoConfirmNombre}\" al siguiente estado.", "success");
             _loteAConfirmar.Clear();
             _productoConfirmNombre = string.Empty;
         }

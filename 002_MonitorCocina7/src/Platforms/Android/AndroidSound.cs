@@ -66,13 +66,27 @@ namespace MonitorCocina7.Platforms.Android
             return Task.CompletedTask;
         }
 
+        // The last player is kept referenced until it ends, so it is not collected mid-sound.
+        private MediaPlayer? _player;
+
         public Task PlayFileAsync(string path)
         {
             var player = new MediaPlayer();
+            _player = player;
+            // Each player is released when it ends, or at once if it cannot play.
+            player.Completion += (_, _) => player.Release();
 
-            player.SetDataSource(path);
-            player.Prepare();
-            player.Start();
+            try
+            {
+                player.SetDataSource(path);
+                player.Prepare();
+                player.Start();
+            }
+            catch
+            {
+                player.Release();
+                throw;
+            }
 
             return Task.CompletedTask;
         }

@@ -57,9 +57,9 @@ namespace MonitorCocina7.Components.Pages
         /// </summary>
         private readonly HashSet<int> _pedidosAnunciados = new();
         /// <summary>
-        /// Table changes that have already been spoken, keyed only by (old table, new table). This
-        /// set is never pruned, so a given pair is announced once for the life of the component,
-        /// even for a different order.
+        /// Table changes that have already been spoken, keyed by (order, old table, new table). This
+        /// set is never pruned, so an order's move is announced once for the life of the component,
+        /// while a different order's move between the same tables is announced too.
         /// </summary>
         private readonly HashSet<(int pedidoId, int mesaAnt, int mesaNueva)> _cambiosMesaAnunciadosMesa = new();
 

@@ -208,14 +208,10 @@ public partial class MainLayout: LayoutComponentBase
     private async Task OnConfigOk()
     {
         _fatal = null;
-        // With the server answering, the start runs again, version and licence checks included.
-        if (await PingAsync())
-        {
-            _estado = StartupState.Checking;
-            await ArrancarAsync();
-        }
-        else
-            _estado = StartupState.NeedConfig;
+        // The start runs again: ping, version and licence checks included; an unreachable server
+        // goes back to NeedConfig there.
+        _estado = StartupState.Checking;
+        await ArrancarAsync();
     }
 
     /// <summary>

@@ -91,14 +91,12 @@ namespace Android.Media
     {
         private string? _ruta;
         private bool _preparado;
-        private bool _liberado;
 
         /// <summary>Al acabar de sonar; aquí el sonido es una línea, así que acaba en cuanto empieza.</summary>
         public event EventHandler? Completion;
 
         public void SetDataSource(string path)
         {
-            if (_liberado) throw new InvalidOperationException("MediaPlayer liberado.");
             var ruta = Android.Net.Uri.Parse(path).RutaLocal ?? path;
             if (!File.Exists(ruta))
                 throw new IOException($"setDataSource failed: {path}");
@@ -118,10 +116,6 @@ namespace Android.Media
             Completion?.Invoke(this, EventArgs.Empty);
         }
 
-        public void Release()
-        {
-            _liberado = true;
-            _preparado = false;
-        }
+        public void Release() => _preparado = false;
     }
 }

@@ -26,6 +26,9 @@ public class VistasTests : PruebaConDispositivo
     private static void NuevoPedido(ServidorPedidosPrueba s, int pedido, int mesa)
         => s.Editar(lineas => lineas.Add(LineaNueva(pedido, mesa)));
 
+    private static void MoverPedido(ServidorPedidosPrueba s, int pedido, int mesa)
+        => s.Editar(lineas => { foreach (var l in lineas.Where(l => (int)l!["NrPedido"]! == pedido)) l!["NrMesa"] = mesa; });
+
     [Fact]
     public void Cabecera_usa_los_colores_y_el_numero_de_monitor_y_el_tema_oscuro_sobrevive_al_reinicio()
     {
@@ -117,7 +120,7 @@ public class VistasTests : PruebaConDispositivo
         var cut = ctx.Render<MesasIzquierdaPendientes>();
         cut.WaitForElement(".cabecera-grupo", Espera);
 
-        servidor.Editar(lineas => { foreach (var l in lineas.Where(l => (int)l!["NrPedido"]! == 106)) l!["NrMesa"] = 20; });
+        MoverPedido(servidor, 106, 20);
 
         cut.WaitForAssertion(() => Assert.Contains("🔄 El pedido de la mesa 9 pasa a la mesa 20", avisos), Espera);
         Assert.Contains(altavoz.Lineas(), l => l.StartsWith("🔔 Suena"));
@@ -125,7 +128,7 @@ public class VistasTests : PruebaConDispositivo
         // Otro pedido que pasa entre las mismas mesas también se avisa
         NuevoPedido(servidor, 301, 9);
         cut.WaitForAssertion(() => Assert.Contains("TORTILLA", cut.Markup), Espera);
-        servidor.Editar(lineas => lineas.Single(l => (int)l!["NrPedido"]! == 301)!["NrMesa"] = 20);
+        MoverPedido(servidor, 301, 20);
         cut.WaitForAssertion(() => Assert.Equal(2, avisos.Count(a => a == "🔄 El pedido de la mesa 9 pasa a la mesa 20")), Espera);
     }
 
@@ -150,7 +153,7 @@ public class VistasTests : PruebaConDispositivo
 
         NuevoPedido(servidor, 300, 15);
         cut.WaitForAssertion(() => Assert.Contains(avisos, a => a.StartsWith("❌ Error al anunciar el pedido: setDataSource failed")), Espera);
-        servidor.Editar(lineas => { foreach (var l in lineas.Where(l => (int)l!["NrPedido"]! == 106)) l!["NrMesa"] = 20; });
+        MoverPedido(servidor, 106, 20);
         cut.WaitForAssertion(() => Assert.Contains("🔄 El pedido de la mesa 9 pasa a la mesa 20", avisos), Espera);
         Assert.Contains(avisos, a => a.StartsWith("❌ Error al anunciar el cambio de mesa: setDataSource failed"));
     }

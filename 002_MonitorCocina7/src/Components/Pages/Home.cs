@@ -21,15 +21,15 @@ namespace MonitorCocina7.Components.Pages
         [Inject] private IEstadoGlobalService EstadoGlobalService { get; set; } = default!;
         [Inject] private MonitorCocina7.Services.IThemeService ThemeService { get; set; } = default!;
 
-        string selectedSortTextAsc = "Ascendente";
-        string selectedSortTextAsc2 = "Ascendente";
+        string selectedSortTextIzquierda = "Ascendente";
+        string selectedSortTextDerecha = "Ascendente";
         string selectedSortTextMesas = "Ocupadas";
         string selectedSortTextElaborados = "Elaborados";
 
-        bool isDropdownOpen;
-        bool isDropdownOpen2;
-        bool isDropdownOpen3;
-        bool isDropdownOpen4;
+        bool isDropdownOpenIzquierda;
+        bool isDropdownOpenDerecha;
+        bool isDropdownOpenMesas;
+        bool isDropdownOpenElaborados;
 
         int vistaDerecha = 1;
         int vistaIzquierda = 1;
@@ -179,8 +179,8 @@ namespace MonitorCocina7.Components.Pages
 
             builder.OpenElement(12, "div");
             builder.AddAttribute(13, "class", "ascendienteIzquierda");
-            builder.AddContent(14, RenderDropdown("Ascendente", selectedSortTextAsc, isDropdownOpen, ToggleDropdown,
-                SelectSortOrder, new List<string> { "Ascendente", "Descendente" }));
+            builder.AddContent(14, RenderDropdown("Ascendente", selectedSortTextIzquierda, isDropdownOpenIzquierda, ToggleDropdownIzquierda,
+                SelectSortOrderIzquierda, new List<string> { "Ascendente", "Descendente" }));
             builder.CloseElement();
             builder.CloseElement();
 
@@ -194,22 +194,22 @@ namespace MonitorCocina7.Components.Pages
                 {
                     case 1:
                         builder.OpenComponent<MesasIzquierdaPendientes>(17);
-                        builder.AddComponentParameter(18, "OrdenSeleccionado", selectedSortTextAsc);
+                        builder.AddComponentParameter(18, "OrdenSeleccionado", selectedSortTextIzquierda);
                         builder.CloseComponent();
                         break;
                     case 2:
                         builder.OpenComponent<PedidosIzquierdaPendientes>(19);
-                        builder.AddComponentParameter(20, "OrdenSeleccionado", selectedSortTextAsc);
+                        builder.AddComponentParameter(20, "OrdenSeleccionado", selectedSortTextIzquierda);
                         builder.CloseComponent();
                         break;
                     case 3:
                         builder.OpenComponent<PlatosIzquierdaPendientes>(21);
-                        builder.AddComponentParameter(22, "OrdenSeleccionado", selectedSortTextAsc);
+                        builder.AddComponentParameter(22, "OrdenSeleccionado", selectedSortTextIzquierda);
                         builder.CloseComponent();
                         break;
                     case 4:
                         builder.OpenComponent<GruposIzquierdaPendientes>(23);
-                        builder.AddComponentParameter(24, "OrdenSeleccionado", selectedSortTextAsc);
+                        builder.AddComponentParameter(24, "OrdenSeleccionado", selectedSortTextIzquierda);
                         builder.CloseComponent();
                         break;
                 }
@@ -228,17 +228,17 @@ namespace MonitorCocina7.Components.Pages
             builder.AddAttribute(3, "class", "funcionalidades toolbar");
             builder.OpenElement(4, "div");
             builder.AddAttribute(5, "class", "funcionalidadesDerecha");
-            builder.AddContent(6, RenderDropdown("Ascendente", selectedSortTextAsc2, isDropdownOpen2, ToggleDropdown2,
-                SelectSortOrder2, new List<string> { "Ascendente", "Descendente" }));
+            builder.AddContent(6, RenderDropdown("Ascendente", selectedSortTextDerecha, isDropdownOpenDerecha, ToggleDropdownDerecha,
+                SelectSortOrderDerecha, new List<string> { "Ascendente", "Descendente" }));
             // The occupied/full filter only applies to finished work, so its dropdown appears only
             // in Elaborados mode.
             if (selectedSortTextElaborados == "Elaborados")
             {
-                builder.AddContent(7, RenderDropdown("MesasOcupadas", selectedSortTextMesas, isDropdownOpen3, ToggleDropdown3,
-                    SelectSortOrder3, new List<string> { "Ocupadas", "Completo" }));
+                builder.AddContent(7, RenderDropdown("MesasOcupadas", selectedSortTextMesas, isDropdownOpenMesas, ToggleDropdownMesas,
+                    SelectSortOrderMesas, new List<string> { "Ocupadas", "Completo" }));
             }
-            builder.AddContent(8, RenderDropdown("Elaborados", selectedSortTextElaborados, isDropdownOpen4, ToggleDropdown4,
-                SelectSortOrder4, new List<string> { "Elaborados", "Pendientes" }));
+            builder.AddContent(8, RenderDropdown("Elaborados", selectedSortTextElaborados, isDropdownOpenElaborados, ToggleDropdownElaborados,
+                SelectSortOrderElaborados, new List<string> { "Elaborados", "Pendientes" }));
 
             builder.OpenElement(9, "button");
             builder.AddAttribute(10, "class", "action-btn");
@@ -269,8 +269,8 @@ namespace MonitorCocina7.Components.Pages
             vistaDerecha = EstadoGlobalService.LastVistaDerecha;
             vistaElaboracion = EstadoGlobalService.LastVistaElaboracion;
 
-            selectedSortTextAsc = EstadoGlobalService.LastSortIzquierda;
-            selectedSortTextAsc2 = EstadoGlobalService.LastSortDerecha;
+            selectedSortTextIzquierda = EstadoGlobalService.LastSortIzquierda;
+            selectedSortTextDerecha = EstadoGlobalService.LastSortDerecha;
             selectedSortTextMesas = EstadoGlobalService.LastMesasFiltro;
             // With no saved shift date, today is used.
             fechaTurnoCompleto = EstadoGlobalService.LastFechaTurnoCompleto ?? DateTime.Today;
@@ -430,10 +430,10 @@ namespace MonitorCocina7.Components.Pages
             mostrarDialogoSeleccionVista = false;
         }
 
-        private void ToggleDropdown() => ToggleOnly(ref isDropdownOpen);
-        private void ToggleDropdown2() => ToggleOnly(ref isDropdownOpen2);
-        private void ToggleDropdown3() => ToggleOnly(ref isDropdownOpen3);
-        private void ToggleDropdown4() => ToggleOnly(ref isDropdownOpen4);
+        private void ToggleDropdownIzquierda() => ToggleOnly(ref isDropdownOpenIzquierda);
+        private void ToggleDropdownDerecha() => ToggleOnly(ref isDropdownOpenDerecha);
+        private void ToggleDropdownMesas() => ToggleOnly(ref isDropdownOpenMesas);
+        private void ToggleDropdownElaborados() => ToggleOnly(ref isDropdownOpenElaborados);
 
         /// <summary>
         /// Closes all four dropdowns, then opens only the one passed by reference, so at most one
@@ -442,22 +442,22 @@ namespace MonitorCocina7.Components.Pages
         /// </summary>
         private void ToggleOnly(ref bool dropdown)
         {
-            isDropdownOpen = isDropdownOpen2 = isDropdownOpen3 = isDropdownOpen4 = false;
+            isDropdownOpenIzquierda = isDropdownOpenDerecha = isDropdownOpenMesas = isDropdownOpenElaborados = false;
             dropdown = true;
         }
 
-        private void SelectSortOrder(string sortOrder)
+        private void SelectSortOrderIzquierda(string sortOrder)
         {
-            selectedSortTextAsc = sortOrder;
-            isDropdownOpen = false;
-            EstadoGlobalService.LastSortIzquierda = selectedSortTextAsc;
+            selectedSortTextIzquierda = sortOrder;
+            isDropdownOpenIzquierda = false;
+            EstadoGlobalService.LastSortIzquierda = selectedSortTextIzquierda;
         }
 
-        private void SelectSortOrder2(string sortOrder)
+        private void SelectSortOrderDerecha(string sortOrder)
         {
-            selectedSortTextAsc2 = sortOrder;
-            isDropdownOpen2 = false;
-            EstadoGlobalService.LastSortDerecha = selectedSortTextAsc2;
+            selectedSortTextDerecha = sortOrder;
+            isDropdownOpenDerecha = false;
+            EstadoGlobalService.LastSortDerecha = selectedSortTextDerecha;
         }
 
         /// <summary>
@@ -465,9 +465,9 @@ namespace MonitorCocina7.Components.Pages
         /// the filter becomes "Completo" in OnFechaConfirmada. If the dialog is cancelled, the
         /// previous filter and date stay as they were.
         /// </summary>
-        private void SelectSortOrder3(string sortOrder)
+        private void SelectSortOrderMesas(string sortOrder)
         {
-            isDropdownOpen3 = false;
+            isDropdownOpenMesas = false;
 
             if (sortOrder == "Completo")
             {
@@ -487,10 +487,10 @@ namespace MonitorCocina7.Components.Pages
         /// Only the mode changes here; vistaDerecha keeps its number. A value of 5 under Pendientes
         /// has no matching case and shows the "not available" message.
         /// </summary>
-        private void SelectSortOrder4(string sortOrder)
+        private void SelectSortOrderElaborados(string sortOrder)
         {
             selectedSortTextElaborados = sortOrder;
-            isDropdownOpen4 = false;
+            isDropdownOpenElaborados = false;
 
             // Any text other than "Elaborados" maps to 2 (Pendientes).
             vistaElaboracion = sortOrder == "Elaborados" ? 1 : 2;
@@ -541,35 +541,35 @@ namespace MonitorCocina7.Components.Pages
             1 => builder =>
             {
                 builder.OpenComponent<GruposDerechaElaborados>(0);
-                builder.AddComponentParameter(1, "OrdenSeleccionado", selectedSortTextAsc2);
+                builder.AddComponentParameter(1, "OrdenSeleccionado", selectedSortTextDerecha);
                 builder.AddComponentParameter(2, "FechaFiltro", FechaFiltroDerecha);
                 builder.CloseComponent();
             },
             2 => builder =>
             {
                 builder.OpenComponent<PedidosDerechaElaborados>(0);
-                builder.AddComponentParameter(1, "OrdenSeleccionado", selectedSortTextAsc2);
+                builder.AddComponentParameter(1, "OrdenSeleccionado", selectedSortTextDerecha);
                 builder.AddComponentParameter(2, "FechaFiltro", FechaFiltroDerecha);
                 builder.CloseComponent();
             },
             3 => builder =>
             {
                 builder.OpenComponent<MesasDerechaElaborados>(0);
-                builder.AddComponentParameter(1, "OrdenSeleccionado", selectedSortTextAsc2);
+                builder.AddComponentParameter(1, "OrdenSeleccionado", selectedSortTextDerecha);
                 builder.AddComponentParameter(2, "FechaFiltro", FechaFiltroDerecha);
                 builder.CloseComponent();
             },
             4 => builder =>
             {
                 builder.OpenComponent<PlatosDerechaElaborados>(0);
-                builder.AddComponentParameter(1, "OrdenSeleccionado", selectedSortTextAsc2);
+                builder.AddComponentParameter(1, "OrdenSeleccionado", selectedSortTextDerecha);
                 builder.AddComponentParameter(2, "FechaFiltro", FechaFiltroDerecha);
                 builder.CloseComponent();
             },
             5 => builder =>
             {
                 builder.OpenComponent<PlatosDerecha>(0);
-                builder.AddComponentParameter(1, "OrdenSeleccionado", selectedSortTextAsc2);
+                builder.AddComponentParameter(1, "OrdenSeleccionado", selectedSortTextDerecha);
                 builder.CloseComponent();
             },
             _ => builder =>
@@ -586,25 +586,25 @@ namespace MonitorCocina7.Components.Pages
             1 => builder =>
             {
                 builder.OpenComponent<GruposDerechaPendientes>(0);
-                builder.AddComponentParameter(1, "OrdenSeleccionado", selectedSortTextAsc2);
+                builder.AddComponentParameter(1, "OrdenSeleccionado", selectedSortTextDerecha);
                 builder.CloseComponent();
             },
             2 => builder =>
             {
                 builder.OpenComponent<PedidosDerechaPendientes>(0);
-                builder.AddComponentParameter(1, "OrdenSeleccionado", selectedSortTextAsc2);
+                builder.AddComponentParameter(1, "OrdenSeleccionado", selectedSortTextDerecha);
                 builder.CloseComponent();
             },
             3 => builder =>
             {
                 builder.OpenComponent<MesasDerechaPendientes>(0);
-                builder.AddComponentParameter(1, "OrdenSeleccionado", selectedSortTextAsc2);
+                builder.AddComponentParameter(1, "OrdenSeleccionado", selectedSortTextDerecha);
                 builder.CloseComponent();
             },
             4 => builder =>
             {
                 builder.OpenComponent<PlatosDerechaPendientes>(0);
-                builder.AddComponentParameter(1, "OrdenSeleccionado", selectedSortTextAsc2);
+                builder.AddComponentParameter(1, "OrdenSeleccionado", selectedSortTextDerecha);
                 builder.CloseComponent();
             },
             _ => builder =>

@@ -1,5 +1,6 @@
 using RenviRix.Models.DTOs;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
 using MonitorCocina7.Services;
 using System;
@@ -31,7 +32,7 @@ namespace MonitorCocina7.Components.Pages
 
 
 
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             // ===== NO CAMBIAR ESTA LÓGICA: ordenado, filtrado y agrupado =====
             var listaFiltradaYOrdenada = pedidos?
@@ -87,14 +88,14 @@ namespace MonitorCocina7.Components.Pages
                 .Where(gr => gr.PedidosPorMesaYPedido.Any())
                 .ToList();
 
-            __builder.OpenElement(0, "div");
-            __builder.AddAttribute(1, "class", "tabla-wrapper " + (ThemeService.IsDark ? "is-dark" : ""));
-            __builder.AddAttribute(2, "id", "mc-simple-wrapper"); // ← clave: NO IDs dinámicos
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "tabla-wrapper " + (ThemeService.IsDark ? "is-dark" : ""));
+            builder.AddAttribute(2, "id", "mc-simple-wrapper"); // ← clave: NO IDs dinámicos
 
-            __builder.OpenElement(3, "table");
-            __builder.AddAttribute(4, "class", "tablaIzquierda");
+            builder.OpenElement(3, "table");
+            builder.AddAttribute(4, "class", "tablaIzquierda");
 
-            __builder.AddMarkupContent(5, @"<colgroup><col class=""col-mesa"">
+            builder.AddMarkupContent(5, @"<colgroup><col class=""col-mesa"">
             <col class=""col-unidades"">
             <col class=""col-nombre"">
             <col class=""col-hora"">
@@ -102,12 +103,12 @@ namespace MonitorCocina7.Components.Pages
 
             if (!datosCargados)
             {
-                __builder.OpenElement(6, "tr");
-                __builder.OpenElement(7, "td");
-                __builder.AddAttribute(8, "colspan", "5");
-                __builder.AddContent(9, error);
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.OpenElement(6, "tr");
+                builder.OpenElement(7, "td");
+                builder.AddAttribute(8, "colspan", "5");
+                builder.AddContent(9, error);
+                builder.CloseElement();
+                builder.CloseElement();
             }
             else if (gruposConPedidosPorMesaYPedido is not null && gruposConPedidosPorMesaYPedido.Any())
             {
@@ -115,79 +116,79 @@ namespace MonitorCocina7.Components.Pages
                 {
                     if (EstadoGlobalService.EsDemo)
                     {
-                        __builder.OpenElement(10, "tr");
-                        __builder.OpenElement(11, "td");
-                        __builder.AddAttribute(12, "colspan", "6");
-                        __builder.AddAttribute(13, "class", "demo-warning");
-                        __builder.AddMarkupContent(14, @"
+                        builder.OpenElement(10, "tr");
+                        builder.OpenElement(11, "td");
+                        builder.AddAttribute(12, "colspan", "6");
+                        builder.AddAttribute(13, "class", "demo-warning");
+                        builder.AddMarkupContent(14, @"
                              ⚠️ Modo DEMO: solo se muestran los primeros ");
-                        __builder.AddContent(15, limiteDemo);
-                        __builder.AddMarkupContent(16, @" productos de cada grupo.
+                        builder.AddContent(15, limiteDemo);
+                        builder.AddMarkupContent(16, @" productos de cada grupo.
                         ");
-                        __builder.CloseElement();
-                        __builder.CloseElement();
+                        builder.CloseElement();
+                        builder.CloseElement();
                     }
-                    __builder.OpenElement(17, "tr");
-                    __builder.AddAttribute(18, "class", "cabecera-grupo");
-                    __builder.OpenElement(19, "th");
-                    __builder.AddAttribute(20, "colspan", "5");
-                    __builder.AddContent(21, grupo.GrupoNombre);
-                    __builder.CloseElement();
-                    __builder.CloseElement();
+                    builder.OpenElement(17, "tr");
+                    builder.AddAttribute(18, "class", "cabecera-grupo");
+                    builder.OpenElement(19, "th");
+                    builder.AddAttribute(20, "colspan", "5");
+                    builder.AddContent(21, grupo.GrupoNombre);
+                    builder.CloseElement();
+                    builder.CloseElement();
 
                     foreach (var (nrMesa, nrPedido, productos) in grupo.PedidosPorMesaYPedido)
                     {
                         foreach (var producto in productos)
                         {
-                            __builder.OpenElement(22, "tr");
-                            __builder.OpenElement(23, "td");
-                            __builder.AddAttribute(24, "class", "mesa");
-                            __builder.AddContent(25, producto.NrMesa == 0 ? "Barra" : $"Mesa : {producto.NrMesa}");
-                            __builder.CloseElement();
+                            builder.OpenElement(22, "tr");
+                            builder.OpenElement(23, "td");
+                            builder.AddAttribute(24, "class", "mesa");
+                            builder.AddContent(25, producto.NrMesa == 0 ? "Barra" : $"Mesa : {producto.NrMesa}");
+                            builder.CloseElement();
 
-                            __builder.AddMarkupContent(26, @"
+                            builder.AddMarkupContent(26, @"
                             ");
-                            __builder.OpenElement(27, "td");
-                            __builder.AddAttribute(28, "class", "unidades");
-                            __builder.AddContent(29, "x ");
-                            __builder.AddContent(30, producto.Cantidad);
-                            __builder.CloseElement();
+                            builder.OpenElement(27, "td");
+                            builder.AddAttribute(28, "class", "unidades");
+                            builder.AddContent(29, "x ");
+                            builder.AddContent(30, producto.Cantidad);
+                            builder.CloseElement();
 
-                            __builder.AddMarkupContent(31, @"
+                            builder.AddMarkupContent(31, @"
                             ");
-                            __builder.OpenElement(32, "td");
-                            __builder.AddAttribute(33, "class", "nombreProducto");
-                            __builder.AddContent(34, producto.Nombre);
-                            __builder.CloseElement();
+                            builder.OpenElement(32, "td");
+                            builder.AddAttribute(33, "class", "nombreProducto");
+                            builder.AddContent(34, producto.Nombre);
+                            builder.CloseElement();
 
-                            __builder.AddMarkupContent(35, @"
+                            builder.AddMarkupContent(35, @"
                             ");
-                            __builder.OpenElement(36, "td");
-                            __builder.AddAttribute(37, "class", "hora");
-                            __builder.AddContent(38, producto.Hora);
-                            __builder.CloseElement();
+                            builder.OpenElement(36, "td");
+                            builder.AddAttribute(37, "class", "hora");
+                            builder.AddContent(38, producto.Hora);
+                            builder.CloseElement();
 
-                            __builder.AddMarkupContent(39, @"
+                            builder.AddMarkupContent(39, @"
                             ");
-                            __builder.OpenElement(40, "td");
-                            __builder.AddAttribute(41, "class", "cliente");
-                            __builder.AddContent(42, producto.NombreCajero);
-                            __builder.CloseElement();
+                            builder.OpenElement(40, "td");
+                            builder.AddAttribute(41, "class", "cliente");
+                            builder.AddContent(42, producto.NombreCajero);
+                            builder.CloseElement();
 
-                            __builder.CloseElement();
+                            builder.CloseElement();
                         }
                     }
                 }
             }
             else
             {
-                __builder.AddMarkupContent(43, "<tr><td colspan=\"5\">No hay pedidos para hoy.</td></tr>");
+                builder.AddMarkupContent(43, "<tr><td colspan=\"5\">No hay pedidos para hoy.</td></tr>");
             }
 
-            __builder.CloseElement(); // </table>
-            __builder.CloseElement(); // </div> wrapper
-            __builder.AddMarkupContent(44, "\r\n\r\n");
-            __builder.AddMarkupContent(45, @"<style>
+            builder.CloseElement(); // </table>
+            builder.CloseElement(); // </div> wrapper
+            builder.AddMarkupContent(44, "\r\n\r\n");
+            builder.AddMarkupContent(45, @"<style>
     /* ===== Wrapper con scroll/drag ===== */
     #mc-simple-wrapper {
         height: 100%;

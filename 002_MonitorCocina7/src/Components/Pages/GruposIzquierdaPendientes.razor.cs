@@ -1,5 +1,7 @@
 using RenviRix.Models.DTOs;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using MonitorCocina7.Components.Layout;
 using MonitorCocina7.Services;
@@ -61,7 +63,7 @@ namespace MonitorCocina7.Components.Pages
         private readonly HashSet<(int nrPedido, int mesaAnterior, int mesaNueva)> _cambiosMesaAnunciadosMesa = new();
 
 
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             var cfg = EstadoGlobalService.ConfigColores;
             // Only lines in these four states are shown. The state is trimmed and compared without
@@ -118,22 +120,22 @@ namespace MonitorCocina7.Components.Pages
                 .Where(gr => gr.PedidosPorMesaYPedido.Any())
                 .ToList();
 
-            __builder.OpenElement(0, "div");
-            __builder.AddAttribute(1, "class", "tabla-wrapper " + (ThemeService.IsDark ? "is-dark" : null));
-            __builder.AddAttribute(2, "id", "mc-grupos-wrapper");
-            __builder.OpenElement(3, "table");
-            __builder.AddAttribute(4, "class", "tablaIzquierda");
-            __builder.AddMarkupContent(5, "<colgroup><col class=\"col-mesa\">\r\n            <col class=\"col-unidades\">\r\n            <col class=\"col-nombre\">\r\n            <col class=\"col-tiempo\">\r\n            <col class=\"col-cliente\">\r\n            <col class=\"col-acciones\"></colgroup>");
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "tabla-wrapper " + (ThemeService.IsDark ? "is-dark" : null));
+            builder.AddAttribute(2, "id", "mc-grupos-wrapper");
+            builder.OpenElement(3, "table");
+            builder.AddAttribute(4, "class", "tablaIzquierda");
+            builder.AddMarkupContent(5, "<colgroup><col class=\"col-mesa\">\r\n            <col class=\"col-unidades\">\r\n            <col class=\"col-nombre\">\r\n            <col class=\"col-tiempo\">\r\n            <col class=\"col-cliente\">\r\n            <col class=\"col-acciones\"></colgroup>");
             // Until the first snapshot arrives, only the loading text is shown, even if a load has
             // failed.
             if (!_datosCargados)
             {
-                __builder.OpenElement(6, "tr");
-                __builder.OpenElement(7, "td");
-                __builder.AddAttribute(8, "colspan", "6");
-                __builder.AddContent(9, _estadoCarga);
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.OpenElement(6, "tr");
+                builder.OpenElement(7, "td");
+                builder.AddAttribute(8, "colspan", "6");
+                builder.AddContent(9, _estadoCarga);
+                builder.CloseElement();
+                builder.CloseElement();
             }
             else if (gruposReducidos != null && gruposReducidos.Any())
             {
@@ -145,38 +147,38 @@ namespace MonitorCocina7.Components.Pages
 
                     if (EstadoGlobalService.EsDemo)
                     {
-                        __builder.OpenElement(10, "tr");
-                        __builder.OpenElement(11, "td");
-                        __builder.AddAttribute(12, "colspan", "6");
-                        __builder.AddAttribute(13, "class", "demo-warning");
-                        __builder.AddMarkupContent(14, "\r\n                            ⚠\uFE0F Modo DEMO: solo se muestran los primeros ");
-                        __builder.AddContent(15, limiteDemo);
-                        __builder.AddMarkupContent(16, " productos de cada grupo.\r\n                        ");
-                        __builder.CloseElement();
-                        __builder.CloseElement();
+                        builder.OpenElement(10, "tr");
+                        builder.OpenElement(11, "td");
+                        builder.AddAttribute(12, "colspan", "6");
+                        builder.AddAttribute(13, "class", "demo-warning");
+                        builder.AddMarkupContent(14, "\r\n                            ⚠\uFE0F Modo DEMO: solo se muestran los primeros ");
+                        builder.AddContent(15, limiteDemo);
+                        builder.AddMarkupContent(16, " productos de cada grupo.\r\n                        ");
+                        builder.CloseElement();
+                        builder.CloseElement();
                     }
 
-                    __builder.OpenElement(17, "tr");
-                    __builder.AddAttribute(18, "class", "cabecera-grupo");
-                    __builder.OpenElement(19, "th");
-                    __builder.AddAttribute(20, "class", "th-nombre");
-                    __builder.AddAttribute(21, "colspan", "5");
-                    __builder.AddContent(22, grupo.GrupoNombre);
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(23, "\r\n\r\n                    \r\n                    ");
-                    __builder.OpenElement(24, "th");
-                    __builder.AddAttribute(25, "class", "th-acciones");
-                    __builder.OpenElement(26, "button");
-                    __builder.AddAttribute(27, "class", "btn-icon");
-                    __builder.AddAttribute(28, "title", "Pasar todos los productos del grupo al siguiente estado");
-                    __builder.AddAttribute(29, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => ConfirmarPasarSiguienteEstadoGrupo(productosDelGrupo, grupo.GrupoNombre)));
+                    builder.OpenElement(17, "tr");
+                    builder.AddAttribute(18, "class", "cabecera-grupo");
+                    builder.OpenElement(19, "th");
+                    builder.AddAttribute(20, "class", "th-nombre");
+                    builder.AddAttribute(21, "colspan", "5");
+                    builder.AddContent(22, grupo.GrupoNombre);
+                    builder.CloseElement();
+                    builder.AddMarkupContent(23, "\r\n\r\n                    \r\n                    ");
+                    builder.OpenElement(24, "th");
+                    builder.AddAttribute(25, "class", "th-acciones");
+                    builder.OpenElement(26, "button");
+                    builder.AddAttribute(27, "class", "btn-icon");
+                    builder.AddAttribute(28, "title", "Pasar todos los productos del grupo al siguiente estado");
+                    builder.AddAttribute(29, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => ConfirmarPasarSiguienteEstadoGrupo(productosDelGrupo, grupo.GrupoNombre)));
                     // Stopping propagation keeps a header click from also reaching handlers on
                     // enclosing elements.
-                    Microsoft.AspNetCore.Components.Web.WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 30, "onclick", true);
-                    __builder.AddMarkupContent(31, "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"18\" height=\"18\" viewBox=\"0 0 16 16\" fill=\"currentColor\"><path fill-rule=\"evenodd\" d=\"M3.646 1.646a.5.5 0 0 1 .708 0l5 5a.5.5 0 0 1 0 .708l-5 5a.5.5 0 1 1-.708-.708L8.293 7.5 3.646 2.854a.5.5 0 0 1 0-.708z\"></path>\r\n                                <path fill-rule=\"evenodd\" d=\"M7.646 1.646a.5.5 0 0 1 .708 0l5 5a.5.5 0 0 1 0 .708l-5 5a.5.5 0 1 1-.708-.708L12.293 7.5 7.646 2.854a.5.5 0 0 1 0-.708z\"></path></svg>");
-                    __builder.CloseElement();
-                    __builder.CloseElement();
-                    __builder.CloseElement();
+                    builder.AddEventStopPropagationAttribute(30, "onclick", true);
+                    builder.AddMarkupContent(31, "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"18\" height=\"18\" viewBox=\"0 0 16 16\" fill=\"currentColor\"><path fill-rule=\"evenodd\" d=\"M3.646 1.646a.5.5 0 0 1 .708 0l5 5a.5.5 0 0 1 0 .708l-5 5a.5.5 0 1 1-.708-.708L8.293 7.5 3.646 2.854a.5.5 0 0 1 0-.708z\"></path>\r\n                                <path fill-rule=\"evenodd\" d=\"M7.646 1.646a.5.5 0 0 1 .708 0l5 5a.5.5 0 0 1 0 .708l-5 5a.5.5 0 1 1-.708-.708L12.293 7.5 7.646 2.854a.5.5 0 0 1 0-.708z\"></path></svg>");
+                    builder.CloseElement();
+                    builder.CloseElement();
+                    builder.CloseElement();
                     foreach (var mesa in grupo.PedidosPorMesaYPedido)
                     {
                         foreach (var pedido in mesa.Productos)
@@ -199,75 +201,75 @@ namespace MonitorCocina7.Components.Pages
                                 ? "mc-procesando"
                                 : tiempoClase;
 
-                            __builder.OpenElement(32, "tr");
-                            __builder.AddAttribute(33, "class", claseTrCelda);
+                            builder.OpenElement(32, "tr");
+                            builder.AddAttribute(33, "class", claseTrCelda);
                             // Clicking a row toggles between "Procesando" and "Sigue" through
                             // ActualizarEstadoAsync.
-                            __builder.AddAttribute(34, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => ActualizarEstadoAsync(pedido, null)));
-                            __builder.OpenElement(35, "td");
-                            __builder.AddAttribute(36, "class", "mesa");
-                            __builder.AddContent(37, esBarra ? "Barra" : $"Mesa : {pedido.NrMesa}");
-                            __builder.CloseElement();
-                            __builder.AddMarkupContent(38, "\r\n                            ");
-                            __builder.OpenElement(39, "td");
-                            __builder.AddAttribute(40, "class", "unidades");
-                            __builder.AddContent(41, "x ");
-                            __builder.AddContent(42, pedido.Cantidad);
-                            __builder.CloseElement();
-                            __builder.AddMarkupContent(43, "\r\n                            ");
-                            __builder.OpenElement(44, "td");
-                            __builder.AddAttribute(45, "class", "nombreProducto");
-                            __builder.AddContent(46, pedido.Nombre);
-                            __builder.CloseElement();
-                            __builder.AddMarkupContent(47, "\r\n                            ");
-                            __builder.OpenElement(48, "td");
-                            __builder.AddAttribute(49, "class", "tiempoPedido");
-                            __builder.AddContent(50, clase);
-                            __builder.CloseElement();
-                            __builder.AddMarkupContent(51, "\r\n                            ");
-                            __builder.OpenElement(52, "td");
-                            __builder.AddAttribute(53, "class", "cliente");
-                            __builder.AddContent(54, pedido.NombreCajero);
-                            __builder.CloseElement();
-                            __builder.AddMarkupContent(55, "\r\n                            ");
-                            __builder.OpenElement(56, "td");
-                            __builder.AddAttribute(57, "class", "btnElaborado");
+                            builder.AddAttribute(34, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => ActualizarEstadoAsync(pedido, null)));
+                            builder.OpenElement(35, "td");
+                            builder.AddAttribute(36, "class", "mesa");
+                            builder.AddContent(37, esBarra ? "Barra" : $"Mesa : {pedido.NrMesa}");
+                            builder.CloseElement();
+                            builder.AddMarkupContent(38, "\r\n                            ");
+                            builder.OpenElement(39, "td");
+                            builder.AddAttribute(40, "class", "unidades");
+                            builder.AddContent(41, "x ");
+                            builder.AddContent(42, pedido.Cantidad);
+                            builder.CloseElement();
+                            builder.AddMarkupContent(43, "\r\n                            ");
+                            builder.OpenElement(44, "td");
+                            builder.AddAttribute(45, "class", "nombreProducto");
+                            builder.AddContent(46, pedido.Nombre);
+                            builder.CloseElement();
+                            builder.AddMarkupContent(47, "\r\n                            ");
+                            builder.OpenElement(48, "td");
+                            builder.AddAttribute(49, "class", "tiempoPedido");
+                            builder.AddContent(50, clase);
+                            builder.CloseElement();
+                            builder.AddMarkupContent(51, "\r\n                            ");
+                            builder.OpenElement(52, "td");
+                            builder.AddAttribute(53, "class", "cliente");
+                            builder.AddContent(54, pedido.NombreCajero);
+                            builder.CloseElement();
+                            builder.AddMarkupContent(55, "\r\n                            ");
+                            builder.OpenElement(56, "td");
+                            builder.AddAttribute(57, "class", "btnElaborado");
                             // Lines of type "N" get no finish button, but their row is still
                             // clickable.
                             if (pedido.Tipo != "N")
                             {
-                                __builder.OpenElement(58, "button");
-                                __builder.AddAttribute(59, "class", "btn-icon");
-                                __builder.AddAttribute(60, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => ActualizarEstadoAsync(pedido, "Elaborado")));
+                                builder.OpenElement(58, "button");
+                                builder.AddAttribute(59, "class", "btn-icon");
+                                builder.AddAttribute(60, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => ActualizarEstadoAsync(pedido, "Elaborado")));
                                 // Stopping propagation keeps this click from also firing the row's
                                 // toggle handler on the same line.
-                                Microsoft.AspNetCore.Components.Web.WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 61, "onclick", true);
-                                __builder.AddAttribute(62, "title", "Marcar como Elaborado");
-                                __builder.AddMarkupContent(63, "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"25\" height=\"25\" fill=\"currentColor\" class=\"bi bi-arrow-right-short\" viewBox=\"0 0 16 16\"><path fill-rule=\"evenodd\" d=\"M4 8a.5.5 0 0 1 .5-.5h5.793L8.146 5.354a.5.5 0 1 1 .708-.708l3 3a.5.5 0 0 1 0 .708l-3 3a.5.5 0 0 1-.708-.708L10.293 8.5H4.5A.5.5 0 0 1 4 8\"></path></svg>");
-                                __builder.CloseElement();
+                                builder.AddEventStopPropagationAttribute(61, "onclick", true);
+                                builder.AddAttribute(62, "title", "Marcar como Elaborado");
+                                builder.AddMarkupContent(63, "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"25\" height=\"25\" fill=\"currentColor\" class=\"bi bi-arrow-right-short\" viewBox=\"0 0 16 16\"><path fill-rule=\"evenodd\" d=\"M4 8a.5.5 0 0 1 .5-.5h5.793L8.146 5.354a.5.5 0 1 1 .708-.708l3 3a.5.5 0 0 1 0 .708l-3 3a.5.5 0 0 1-.708-.708L10.293 8.5H4.5A.5.5 0 0 1 4 8\"></path></svg>");
+                                builder.CloseElement();
                             }
-                            __builder.CloseElement();
-                            __builder.CloseElement();
+                            builder.CloseElement();
+                            builder.CloseElement();
                         }
                     }
                 }
             }
             else
             {
-                __builder.AddMarkupContent(64, "<tr><td colspan=\"6\">No hay pedidos para hoy.</td></tr>");
+                builder.AddMarkupContent(64, "<tr><td colspan=\"6\">No hay pedidos para hoy.</td></tr>");
             }
-            __builder.CloseElement();
-            __builder.CloseElement();
-            __builder.AddMarkupContent(65, "\r\n\r\n\r\n\r\n");
-            __builder.OpenComponent<MonitorCocina7.Components.Layout.DialogConfirmacion>(66);
-            __builder.AddComponentParameter(67, "Titulo", "Confirmación");
-            __builder.AddComponentParameter(68, "Mensaje", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(_mensajeDialogo));
-            __builder.AddComponentParameter(69, "Visible", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(_mostrarDialogoConfirmacion));
-            __builder.AddComponentParameter(70, "VisibleChanged", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<bool>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, __value => _mostrarDialogoConfirmacion = __value)));
-            __builder.AddComponentParameter(71, "OnConfirmado", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<bool>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, OnConfirmadoPasarSiguienteGrupo)));
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(72, "\r\n\r\n\r\n");
-            __builder.AddMarkupContent(73, @"<style>
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.AddMarkupContent(65, "\r\n\r\n\r\n\r\n");
+            builder.OpenComponent<MonitorCocina7.Components.Layout.DialogConfirmacion>(66);
+            builder.AddComponentParameter(67, "Titulo", "Confirmación");
+            builder.AddComponentParameter(68, "Mensaje", _mensajeDialogo);
+            builder.AddComponentParameter(69, "Visible", _mostrarDialogoConfirmacion);
+            builder.AddComponentParameter(70, "VisibleChanged", EventCallback.Factory.Create<bool>(this, v => _mostrarDialogoConfirmacion = v));
+            builder.AddComponentParameter(71, "OnConfirmado", EventCallback.Factory.Create<bool>(this, OnConfirmadoPasarSiguienteGrupo));
+            builder.CloseComponent();
+            builder.AddMarkupContent(72, "\r\n\r\n\r\n");
+            builder.AddMarkupContent(73, @"<style>
     /* === Scope para que gane a app.css === */
     #mc-grupos-wrapper {
         height: 100%;

@@ -1,5 +1,6 @@
 using RenviRix.Models.DTOs;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
 using MonitorCocina7.Services;
 using MonitorCocina7.Utils;
@@ -20,7 +21,7 @@ namespace MonitorCocina7.Components.Pages
         private bool datosCargados = false;
         private PeriodicTimer? _pollTimer;
 
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             // A line counts as pending when Estado is blank or, after trimming and ignoring case,
             // is one of "Nueva", "Procesando", "CONT." or "Sigue". Lines whose Nombre contains
@@ -62,27 +63,27 @@ namespace MonitorCocina7.Components.Pages
                 })
                 .Where(m => m.Productos.Any())
                 .ToList();
-            __builder.OpenElement(0, "div");
-            __builder.AddAttribute(1, "class", "tabla-wrapper " + (ThemeService.IsDark ? "is-dark" : null));
-            __builder.AddAttribute(2, "id", "mc-mesas-compact-wrapper");
-            __builder.OpenElement(3, "table");
-            __builder.AddAttribute(4, "class", "tablaIzquierda");
-            __builder.AddMarkupContent(5, "<colgroup><col class=\"col-unidades\">\r\n            <col class=\"col-nombre\">\r\n            <col class=\"col-cliente\">\r\n            <col class=\"col-tiempo\"></colgroup>");
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "tabla-wrapper " + (ThemeService.IsDark ? "is-dark" : null));
+            builder.AddAttribute(2, "id", "mc-mesas-compact-wrapper");
+            builder.OpenElement(3, "table");
+            builder.AddAttribute(4, "class", "tablaIzquierda");
+            builder.AddMarkupContent(5, "<colgroup><col class=\"col-unidades\">\r\n            <col class=\"col-nombre\">\r\n            <col class=\"col-cliente\">\r\n            <col class=\"col-tiempo\"></colgroup>");
             // When nothing is pending, or before the first load, a single row with the error text
             // is shown.
             if (mesasFiltradas != null && mesasFiltradas.Any())
             {
                 if (EstadoGlobalService.EsDemo)
                 {
-                    __builder.OpenElement(6, "tr");
-                    __builder.OpenElement(7, "td");
-                    __builder.AddAttribute(8, "colspan", "4");
-                    __builder.AddAttribute(9, "class", "demo-warning");
-                    __builder.AddMarkupContent(10, "\r\n                        ⚠️ Modo DEMO: solo se muestran los primeros ");
-                    __builder.AddContent(11, limiteDemo);
-                    __builder.AddMarkupContent(12, " productos de cada mesa.\r\n                    ");
-                    __builder.CloseElement();
-                    __builder.CloseElement();
+                    builder.OpenElement(6, "tr");
+                    builder.OpenElement(7, "td");
+                    builder.AddAttribute(8, "colspan", "4");
+                    builder.AddAttribute(9, "class", "demo-warning");
+                    builder.AddMarkupContent(10, "\r\n                        ⚠️ Modo DEMO: solo se muestran los primeros ");
+                    builder.AddContent(11, limiteDemo);
+                    builder.AddMarkupContent(12, " productos de cada mesa.\r\n                    ");
+                    builder.CloseElement();
+                    builder.CloseElement();
                 }
                 foreach (var mesa in mesasFiltradas)
                 {
@@ -91,63 +92,63 @@ namespace MonitorCocina7.Components.Pages
                     // The waiter in the group header comes from the first line by Linea. Each row
                     // still shows its own NombreCajero.
                     var camarero = mesa.Productos.FirstOrDefault()?.NombreCajero ?? "";
-                    __builder.OpenElement(13, "tr");
-                    __builder.AddAttribute(14, "class", "cabecera-grupo");
-                    __builder.OpenElement(15, "th");
-                    __builder.AddAttribute(16, "colspan", "2");
-                    __builder.AddAttribute(17, "style", "padding:8px 12px;");
-                    __builder.AddContent(18, nombreMesa);
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(19, "\r\n                    \r\n                    ");
-                    __builder.OpenElement(20, "th");
-                    __builder.AddAttribute(21, "colspan", "2");
-                    __builder.AddAttribute(22, "style", "padding:8px 12px; text-align:right;");
-                    __builder.AddContent(23, camarero);
-                    __builder.CloseElement();
-                    __builder.CloseElement();
+                    builder.OpenElement(13, "tr");
+                    builder.AddAttribute(14, "class", "cabecera-grupo");
+                    builder.OpenElement(15, "th");
+                    builder.AddAttribute(16, "colspan", "2");
+                    builder.AddAttribute(17, "style", "padding:8px 12px;");
+                    builder.AddContent(18, nombreMesa);
+                    builder.CloseElement();
+                    builder.AddMarkupContent(19, "\r\n                    \r\n                    ");
+                    builder.OpenElement(20, "th");
+                    builder.AddAttribute(21, "colspan", "2");
+                    builder.AddAttribute(22, "style", "padding:8px 12px; text-align:right;");
+                    builder.AddContent(23, camarero);
+                    builder.CloseElement();
+                    builder.CloseElement();
                     foreach (var p in mesa.Productos)
                     {
                         string tiempo = MonitorHelper.CalcularTiempoTranscurrido(p.Fecha, p.Hora, out string estado);
                         string clase = p.Estado?.Trim().Equals("Procesando", StringComparison.OrdinalIgnoreCase) == true ? "mc-procesando" : estado;
-                        __builder.OpenElement(24, "tr");
-                        __builder.AddAttribute(25, "class", clase);
-                        __builder.OpenElement(26, "td");
-                        __builder.AddAttribute(27, "class", "unidades");
-                        __builder.AddContent(28, "x ");
-                        __builder.AddContent(29, p.Cantidad);
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(30, "\r\n                        ");
-                        __builder.OpenElement(31, "td");
-                        __builder.AddAttribute(32, "class", "nombreProducto");
-                        __builder.AddContent(33, p.Nombre);
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(34, "\r\n                        ");
-                        __builder.OpenElement(35, "td");
-                        __builder.AddAttribute(36, "class", "cliente");
-                        __builder.AddContent(37, p.NombreCajero);
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(38, "\r\n                        ");
-                        __builder.OpenElement(39, "td");
-                        __builder.AddAttribute(40, "class", "tiempoPedido");
-                        __builder.AddContent(41, tiempo);
-                        __builder.CloseElement();
-                        __builder.CloseElement();
+                        builder.OpenElement(24, "tr");
+                        builder.AddAttribute(25, "class", clase);
+                        builder.OpenElement(26, "td");
+                        builder.AddAttribute(27, "class", "unidades");
+                        builder.AddContent(28, "x ");
+                        builder.AddContent(29, p.Cantidad);
+                        builder.CloseElement();
+                        builder.AddMarkupContent(30, "\r\n                        ");
+                        builder.OpenElement(31, "td");
+                        builder.AddAttribute(32, "class", "nombreProducto");
+                        builder.AddContent(33, p.Nombre);
+                        builder.CloseElement();
+                        builder.AddMarkupContent(34, "\r\n                        ");
+                        builder.OpenElement(35, "td");
+                        builder.AddAttribute(36, "class", "cliente");
+                        builder.AddContent(37, p.NombreCajero);
+                        builder.CloseElement();
+                        builder.AddMarkupContent(38, "\r\n                        ");
+                        builder.OpenElement(39, "td");
+                        builder.AddAttribute(40, "class", "tiempoPedido");
+                        builder.AddContent(41, tiempo);
+                        builder.CloseElement();
+                        builder.CloseElement();
                     }
                 }
             }
             else
             {
-                __builder.OpenElement(42, "tr");
-                __builder.OpenElement(43, "td");
-                __builder.AddAttribute(44, "colspan", "4");
-                __builder.AddContent(45, error);
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.OpenElement(42, "tr");
+                builder.OpenElement(43, "td");
+                builder.AddAttribute(44, "colspan", "4");
+                builder.AddContent(45, error);
+                builder.CloseElement();
+                builder.CloseElement();
             }
-            __builder.CloseElement();
-            __builder.CloseElement();
-            __builder.AddMarkupContent(46, "\r\n\r\n");
-            __builder.AddMarkupContent(47, "<style>\r\n/* ===== Wrapper con scroll/drag ===== */\r\n#mc-mesas-compact-wrapper{\r\n  height:100%;\r\n  max-height:100%;\r\n  overflow-y:auto;\r\n  overflow-x:hidden;\r\n  overscroll-behavior:contain;\r\n  -webkit-overflow-scrolling:touch;\r\n  touch-action:pan-y;\r\n  -webkit-tap-highlight-color:transparent;\r\n  user-select:none; -webkit-user-select:none;\r\n  cursor:grab;\r\n  background:transparent;\r\n}\r\n#mc-mesas-compact-wrapper.dragging{ cursor:grabbing; }\r\n\r\n/* ===== Tabla base ===== */\r\n#mc-mesas-compact-wrapper .tablaIzquierda{\r\n  width:100%;\r\n  border-collapse:collapse;\r\n  border-spacing:0;\r\n  table-layout:fixed;\r\n}\r\n#mc-mesas-compact-wrapper .tablaIzquierda th,\r\n#mc-mesas-compact-wrapper .tablaIzquierda td{\r\n  box-sizing:border-box;\r\n  padding:12px 8px;\r\n  white-space:nowrap;\r\n  overflow:hidden;\r\n  text-overflow:ellipsis;\r\n  line-height:1.0;\r\n  text-align:left;\r\n}\r\n\r\n/* Cabecera de bloque (mesa) — modo claro */\r\n#mc-mesas-compact-wrapper .cabecera-grupo th{\r\n  color:#f5f5f5;\r\n  background:#333;\r\n  font-weight:700;\r\n}\r\n\r\n/* ===== Colgroup (4 columnas) ===== */\r\n#mc-mesas-compact-wrapper .tablaIzquierda col.col-unidades { width:12%; }\r\n#mc-mesas-compact-wrapper .tablaIzquierda col.col-nombre   { width:48%; }\r\n#mc-mesas-compact-wrapper .tablaIzquierda col.col-cliente  { width:24%; }\r\n#mc-mesas-compact-wrapper .tablaIzquierda col.col-tiempo   { width:16%; }\r\n\r\n/* Celdas — modo claro */\r\n#mc-mesas-compact-wrapper .tablaIzquierda td{\r\n  background:transparent;\r\n  color:#000;\r\n  border:none;\r\n  cursor:pointer;\r\n}\r\n#mc-mesas-compact-wrapper .tablaIzquierda td.unidades{ text-align:right; }\r\n\r\n/* (Opcional) permitir salto de línea en el camarero para evitar cortes */\r\n#mc-mesas-compact-wrapper .tablaIzquierda td.cliente{\r\n  white-space:normal; overflow:visible; text-overflow:unset;\r\n}\r\n\r\n/* ===== (Opcional) colores por estado/tiempo ===== */\r\n#mc-mesas-compact-wrapper .tablaIzquierda tr.mc-procesando td{\r\n  background-color:var(--mc-proc) !important;\r\n  color:var(--mc-proc-text,#fff) !important;\r\n}\r\n#mc-mesas-compact-wrapper .tablaIzquierda tr:not(.mc-procesando).tiempo-verde td{\r\n  background-color:var(--mc-verde) !important;\r\n  color:var(--mc-verde-text,#000) !important; font-weight:600;\r\n}\r\n#mc-mesas-compact-wrapper .tablaIzquierda tr:not(.mc-procesando).tiempo-amarillo td{\r\n  background-color:var(--mc-amarillo) !important;\r\n  color:var(--mc-amarillo-text,#000) !important; font-weight:600;\r\n}\r\n#mc-mesas-compact-wrapper .tablaIzquierda tr:not(.mc-procesando).tiempo-rojo td{\r\n  background-color:var(--mc-rojo) !important;\r\n  color:var(--mc-rojo-text,#fff) !important; font-weight:600;\r\n}\r\n\r\n/* ---------- Responsive (Razor usa @media) ---------- */\r\n@media (max-width:840px){\r\n  #mc-mesas-compact-wrapper .tablaIzquierda col.col-nombre { width:46%; }\r\n  #mc-mesas-compact-wrapper .tablaIzquierda col.col-tiempo { width:14%; }\r\n}\r\n@media (max-width:600px){\r\n  #mc-mesas-compact-wrapper .tablaIzquierda col.col-cliente { width:28%; }\r\n  #mc-mesas-compact-wrapper .tablaIzquierda col.col-nombre  { width:44%; }\r\n}\r\n\r\n/* ===========================================================\r\n   MODO OSCURO local (solo con .is-dark en el wrapper)\r\n   =========================================================== */\r\n#mc-mesas-compact-wrapper.is-dark .tablaIzquierda td{\r\n  color:#e6e6e6;\r\n  background:transparent;\r\n  border-color:#2a2a2a;\r\n}\r\n#mc-mesas-compact-wrapper.is-dark .tablaIzquierda th{\r\n  background:#232323;\r\n  color:#eaeaea;\r\n  border-bottom:1px solid #333;\r\n}\r\n#mc-mesas-compact-wrapper.is-dark .cabecera-grupo th{\r\n  background:#111;\r\n  color:#f2f2f2;\r\n  border-bottom:1px solid #3a3a3a;\r\n}\r\n#mc-mesas-compact-wrapper.is-dark .tablaIzquierda tr + tr td{\r\n  box-shadow: inset 0 1px 0 rgba(255,255,255,.03);\r\n}\r\n</style>");
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.AddMarkupContent(46, "\r\n\r\n");
+            builder.AddMarkupContent(47, "<style>\r\n/* ===== Wrapper con scroll/drag ===== */\r\n#mc-mesas-compact-wrapper{\r\n  height:100%;\r\n  max-height:100%;\r\n  overflow-y:auto;\r\n  overflow-x:hidden;\r\n  overscroll-behavior:contain;\r\n  -webkit-overflow-scrolling:touch;\r\n  touch-action:pan-y;\r\n  -webkit-tap-highlight-color:transparent;\r\n  user-select:none; -webkit-user-select:none;\r\n  cursor:grab;\r\n  background:transparent;\r\n}\r\n#mc-mesas-compact-wrapper.dragging{ cursor:grabbing; }\r\n\r\n/* ===== Tabla base ===== */\r\n#mc-mesas-compact-wrapper .tablaIzquierda{\r\n  width:100%;\r\n  border-collapse:collapse;\r\n  border-spacing:0;\r\n  table-layout:fixed;\r\n}\r\n#mc-mesas-compact-wrapper .tablaIzquierda th,\r\n#mc-mesas-compact-wrapper .tablaIzquierda td{\r\n  box-sizing:border-box;\r\n  padding:12px 8px;\r\n  white-space:nowrap;\r\n  overflow:hidden;\r\n  text-overflow:ellipsis;\r\n  line-height:1.0;\r\n  text-align:left;\r\n}\r\n\r\n/* Cabecera de bloque (mesa) — modo claro */\r\n#mc-mesas-compact-wrapper .cabecera-grupo th{\r\n  color:#f5f5f5;\r\n  background:#333;\r\n  font-weight:700;\r\n}\r\n\r\n/* ===== Colgroup (4 columnas) ===== */\r\n#mc-mesas-compact-wrapper .tablaIzquierda col.col-unidades { width:12%; }\r\n#mc-mesas-compact-wrapper .tablaIzquierda col.col-nombre   { width:48%; }\r\n#mc-mesas-compact-wrapper .tablaIzquierda col.col-cliente  { width:24%; }\r\n#mc-mesas-compact-wrapper .tablaIzquierda col.col-tiempo   { width:16%; }\r\n\r\n/* Celdas — modo claro */\r\n#mc-mesas-compact-wrapper .tablaIzquierda td{\r\n  background:transparent;\r\n  color:#000;\r\n  border:none;\r\n  cursor:pointer;\r\n}\r\n#mc-mesas-compact-wrapper .tablaIzquierda td.unidades{ text-align:right; }\r\n\r\n/* (Opcional) permitir salto de línea en el camarero para evitar cortes */\r\n#mc-mesas-compact-wrapper .tablaIzquierda td.cliente{\r\n  white-space:normal; overflow:visible; text-overflow:unset;\r\n}\r\n\r\n/* ===== (Opcional) colores por estado/tiempo ===== */\r\n#mc-mesas-compact-wrapper .tablaIzquierda tr.mc-procesando td{\r\n  background-color:var(--mc-proc) !important;\r\n  color:var(--mc-proc-text,#fff) !important;\r\n}\r\n#mc-mesas-compact-wrapper .tablaIzquierda tr:not(.mc-procesando).tiempo-verde td{\r\n  background-color:var(--mc-verde) !important;\r\n  color:var(--mc-verde-text,#000) !important; font-weight:600;\r\n}\r\n#mc-mesas-compact-wrapper .tablaIzquierda tr:not(.mc-procesando).tiempo-amarillo td{\r\n  background-color:var(--mc-amarillo) !important;\r\n  color:var(--mc-amarillo-text,#000) !important; font-weight:600;\r\n}\r\n#mc-mesas-compact-wrapper .tablaIzquierda tr:not(.mc-procesando).tiempo-rojo td{\r\n  background-color:var(--mc-rojo) !important;\r\n  color:var(--mc-rojo-text,#fff) !important; font-weight:600;\r\n}\r\n\r\n/* ---------- Responsive (Razor usa @media) ---------- */\r\n@media (max-width:840px){\r\n  #mc-mesas-compact-wrapper .tablaIzquierda col.col-nombre { width:46%; }\r\n  #mc-mesas-compact-wrapper .tablaIzquierda col.col-tiempo { width:14%; }\r\n}\r\n@media (max-width:600px){\r\n  #mc-mesas-compact-wrapper .tablaIzquierda col.col-cliente { width:28%; }\r\n  #mc-mesas-compact-wrapper .tablaIzquierda col.col-nombre  { width:44%; }\r\n}\r\n\r\n/* ===========================================================\r\n   MODO OSCURO local (solo con .is-dark en el wrapper)\r\n   =========================================================== */\r\n#mc-mesas-compact-wrapper.is-dark .tablaIzquierda td{\r\n  color:#e6e6e6;\r\n  background:transparent;\r\n  border-color:#2a2a2a;\r\n}\r\n#mc-mesas-compact-wrapper.is-dark .tablaIzquierda th{\r\n  background:#232323;\r\n  color:#eaeaea;\r\n  border-bottom:1px solid #333;\r\n}\r\n#mc-mesas-compact-wrapper.is-dark .cabecera-grupo th{\r\n  background:#111;\r\n  color:#f2f2f2;\r\n  border-bottom:1px solid #3a3a3a;\r\n}\r\n#mc-mesas-compact-wrapper.is-dark .tablaIzquierda tr + tr td{\r\n  box-shadow: inset 0 1px 0 rgba(255,255,255,.03);\r\n}\r\n</style>");
         }
 
         /// <summary>

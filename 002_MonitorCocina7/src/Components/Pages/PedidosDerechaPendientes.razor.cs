@@ -30,27 +30,27 @@ namespace MonitorCocina7.Components.Pages
 
         private const int limiteDemo = 2; // ← Cantidad máxima de productos por pedido en DEMO
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.OpenElement(0, "div");
-            __builder.AddAttribute(1, "class", "tabla-wrapper " + (ThemeService.IsDark ? "is-dark" : null));
-            __builder.AddAttribute(2, "id", "mc-porpedido2-wrapper");
-            __builder.OpenElement(3, "table");
-            __builder.AddAttribute(4, "class", "tablaIzquierda");
-            __builder.AddMarkupContent(5, "<colgroup><col class=\"col-unidades\">\r\n            <col class=\"col-nombre\">\r\n            <col class=\"col-hora\">\r\n            <col class=\"col-acciones\"></colgroup>");
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "tabla-wrapper " + (ThemeService.IsDark ? "is-dark" : null));
+            builder.AddAttribute(2, "id", "mc-porpedido2-wrapper");
+            builder.OpenElement(3, "table");
+            builder.AddAttribute(4, "class", "tablaIzquierda");
+            builder.AddMarkupContent(5, "<colgroup><col class=\"col-unidades\">\r\n            <col class=\"col-nombre\">\r\n            <col class=\"col-hora\">\r\n            <col class=\"col-acciones\"></colgroup>");
 
             string claseTiempo = "";
             string claseProducto = "";
 
             if (!datosCargados)
             {
-                __builder.OpenElement(6, "tr");
-                __builder.OpenElement(7, "td");
-                __builder.AddAttribute(8, "colspan", "4");
-                __builder.AddAttribute(9, "style", "text-align:center");
-                __builder.AddContent(10, mensaje);
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.OpenElement(6, "tr");
+                builder.OpenElement(7, "td");
+                builder.AddAttribute(8, "colspan", "4");
+                builder.AddAttribute(9, "style", "text-align:center");
+                builder.AddContent(10, mensaje);
+                builder.CloseElement();
+                builder.CloseElement();
             }
             else if (PedidosAgrupadosList != null && PedidosAgrupadosList.Any())
             {
@@ -60,15 +60,15 @@ namespace MonitorCocina7.Components.Pages
                     // the whole table.
                     if (EstadoGlobalService.EsDemo)
                     {
-                        __builder.OpenElement(11, "tr");
-                        __builder.OpenElement(12, "td");
-                        __builder.AddAttribute(13, "colspan", "4");
-                        __builder.AddAttribute(14, "class", "demo-warning");
-                        __builder.AddMarkupContent(15, "\r\n                            ⚠\uFE0F Modo DEMO: solo se muestran los primeros ");
-                        __builder.AddContent(16, limiteDemo);
-                        __builder.AddMarkupContent(17, " productos por pedido.\r\n                        ");
-                        __builder.CloseElement();
-                        __builder.CloseElement();
+                        builder.OpenElement(11, "tr");
+                        builder.OpenElement(12, "td");
+                        builder.AddAttribute(13, "colspan", "4");
+                        builder.AddAttribute(14, "class", "demo-warning");
+                        builder.AddMarkupContent(15, "\r\n                            ⚠\uFE0F Modo DEMO: solo se muestran los primeros ");
+                        builder.AddContent(16, limiteDemo);
+                        builder.AddMarkupContent(17, " productos por pedido.\r\n                        ");
+                        builder.CloseElement();
+                        builder.CloseElement();
                     }
 
                     // NrMesa 0 marks a bar order, which is labelled "Barra" instead of a table
@@ -79,31 +79,31 @@ namespace MonitorCocina7.Components.Pages
                     var tiempo = MonitorHelper.CalcularTiempoTranscurrido(grupo.FechaPedido, grupo.HoraPedido, out claseTiempo);
                     claseTiempo = "";
 
-                    __builder.OpenElement(18, "tr");
-                    __builder.AddAttribute(19, "class", "cabecera-grupo " + claseTiempo);
-                    __builder.OpenElement(20, "th");
-                    __builder.AddAttribute(21, "class", "th-pedido");
-                    __builder.AddContent(22, "Ped: ");
-                    __builder.AddContent(23, grupo.Pedido);
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(24, "\r\n                    ");
-                    __builder.OpenElement(25, "th");
-                    __builder.AddAttribute(26, "class", "th-mesa");
-                    __builder.AddContent(27, esBarra ? "Barra" : $"Mesa {grupo.NrMesa}");
-                    __builder.AddContent(28, " - ");
-                    __builder.AddContent(29, tiempo);
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(30, "\r\n                    ");
-                    __builder.OpenElement(31, "th");
-                    __builder.AddAttribute(32, "class", "th-cajero");
-                    __builder.AddContent(33, grupo.NombreCajero);
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(34, "\r\n                    ");
-                    __builder.OpenElement(35, "th");
-                    __builder.AddAttribute(36, "class", "th-hora");
-                    __builder.AddContent(37, grupo.HoraPedido);
-                    __builder.CloseElement();
-                    __builder.CloseElement();
+                    builder.OpenElement(18, "tr");
+                    builder.AddAttribute(19, "class", "cabecera-grupo " + claseTiempo);
+                    builder.OpenElement(20, "th");
+                    builder.AddAttribute(21, "class", "th-pedido");
+                    builder.AddContent(22, "Ped: ");
+                    builder.AddContent(23, grupo.Pedido);
+                    builder.CloseElement();
+                    builder.AddMarkupContent(24, "\r\n                    ");
+                    builder.OpenElement(25, "th");
+                    builder.AddAttribute(26, "class", "th-mesa");
+                    builder.AddContent(27, esBarra ? "Barra" : $"Mesa {grupo.NrMesa}");
+                    builder.AddContent(28, " - ");
+                    builder.AddContent(29, tiempo);
+                    builder.CloseElement();
+                    builder.AddMarkupContent(30, "\r\n                    ");
+                    builder.OpenElement(31, "th");
+                    builder.AddAttribute(32, "class", "th-cajero");
+                    builder.AddContent(33, grupo.NombreCajero);
+                    builder.CloseElement();
+                    builder.AddMarkupContent(34, "\r\n                    ");
+                    builder.OpenElement(35, "th");
+                    builder.AddAttribute(36, "class", "th-hora");
+                    builder.AddContent(37, grupo.HoraPedido);
+                    builder.CloseElement();
+                    builder.CloseElement();
 
                     foreach (var producto in grupo.Productos)
                     {
@@ -112,39 +112,39 @@ namespace MonitorCocina7.Components.Pages
                         MonitorHelper.CalcularTiempoTranscurrido(producto.Fecha, producto.Hora, out claseProducto);
                         claseProducto = "";
 
-                        __builder.OpenElement(38, "tr");
-                        __builder.AddAttribute(39, "class");
-                        __builder.OpenElement(40, "td");
-                        __builder.AddAttribute(41, "class", "unidades " + claseProducto);
-                        __builder.AddContent(42, "x ");
-                        __builder.AddContent(43, producto.Cantidad);
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(44, "\r\n                        ");
-                        __builder.OpenElement(45, "td");
-                        __builder.AddAttribute(46, "class", "nombreProducto " + claseProducto);
-                        __builder.AddContent(47, producto.Nombre);
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(48, "\r\n                        ");
-                        __builder.OpenElement(49, "td");
-                        __builder.AddAttribute(50, "class", "hora " + claseProducto);
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(51, "\r\n                        ");
-                        __builder.OpenElement(52, "td");
-                        __builder.AddAttribute(53, "class", "td-acciones " + claseProducto);
-                        __builder.CloseElement();
-                        __builder.CloseElement();
+                        builder.OpenElement(38, "tr");
+                        builder.AddAttribute(39, "class");
+                        builder.OpenElement(40, "td");
+                        builder.AddAttribute(41, "class", "unidades " + claseProducto);
+                        builder.AddContent(42, "x ");
+                        builder.AddContent(43, producto.Cantidad);
+                        builder.CloseElement();
+                        builder.AddMarkupContent(44, "\r\n                        ");
+                        builder.OpenElement(45, "td");
+                        builder.AddAttribute(46, "class", "nombreProducto " + claseProducto);
+                        builder.AddContent(47, producto.Nombre);
+                        builder.CloseElement();
+                        builder.AddMarkupContent(48, "\r\n                        ");
+                        builder.OpenElement(49, "td");
+                        builder.AddAttribute(50, "class", "hora " + claseProducto);
+                        builder.CloseElement();
+                        builder.AddMarkupContent(51, "\r\n                        ");
+                        builder.OpenElement(52, "td");
+                        builder.AddAttribute(53, "class", "td-acciones " + claseProducto);
+                        builder.CloseElement();
+                        builder.CloseElement();
                     }
                 }
             }
             else
             {
-                __builder.AddMarkupContent(54, "<tr><td colspan=\"4\" style=\"text-align:center\">No hay pedidos disponibles.</td></tr>");
+                builder.AddMarkupContent(54, "<tr><td colspan=\"4\" style=\"text-align:center\">No hay pedidos disponibles.</td></tr>");
             }
 
-            __builder.CloseElement();
-            __builder.CloseElement();
-            __builder.AddMarkupContent(55, "\r\n\r\n");
-            __builder.AddMarkupContent(56, "<style>\r\n/* ===== Wrapper ===== */\r\n#mc-porpedido2-wrapper {\r\n  height: 100%; max-height: 100%;\r\n  overflow-y: auto; overflow-x: hidden;\r\n  overscroll-behavior: contain;\r\n  -webkit-overflow-scrolling: touch;\r\n  touch-action: pan-y;\r\n  -webkit-tap-highlight-color: transparent;\r\n  user-select: none; -webkit-user-select: none;\r\n  cursor: grab; background: transparent;\r\n}\r\n#mc-porpedido2-wrapper.dragging { cursor: grabbing; }\r\n\r\n/* ===== Tabla base ===== */\r\n#mc-porpedido2-wrapper .tablaIzquierda {\r\n  width: 100%;\r\n  border-collapse: collapse;\r\n  table-layout: fixed;\r\n}\r\n#mc-porpedido2-wrapper .tablaIzquierda th,\r\n#mc-porpedido2-wrapper .tablaIzquierda td {\r\n  padding: 12px 8px;\r\n  text-align: left;\r\n  color: black;\r\n  overflow: hidden;\r\n  text-overflow: ellipsis;\r\n  white-space: nowrap;\r\n}\r\n\r\n/* Cabecera de grupo — modo claro */\r\n#mc-porpedido2-wrapper .cabecera-grupo th {\r\n  background-color: #111;   /* negro intenso */\r\n  color: white;\r\n  font-weight: bold;\r\n}\r\n\r\n/* Colgroup */\r\n#mc-porpedido2-wrapper .tablaIzquierda col.col-unidades { width: 20%; }\r\n#mc-porpedido2-wrapper .tablaIzquierda col.col-nombre   { width: 55%; }\r\n#mc-porpedido2-wrapper .tablaIzquierda col.col-hora     { width: 15%; }\r\n#mc-porpedido2-wrapper .tablaIzquierda col.col-acciones { width: 60px; }\r\n\r\n/* Filas */\r\n#mc-porpedido2-wrapper .tablaIzquierda td {\r\n  border: none;\r\n  cursor: pointer;\r\n}\r\n#mc-porpedido2-wrapper .tablaIzquierda tr.procesando td {\r\n  background-color: #28a745 !important;\r\n  color: white;\r\n}\r\n\r\n/* ===========================================================\r\n   MODO OSCURO local\r\n   =========================================================== */\r\n#mc-porpedido2-wrapper.is-dark .tablaIzquierda td,\r\n#mc-porpedido2-wrapper.is-dark .tablaIzquierda th {\r\n  color: #ffffff;   /* fuente siempre blanca */\r\n}\r\n#mc-porpedido2-wrapper.is-dark .cabecera-grupo th {\r\n  background: #111; /* negro intenso coherente */\r\n  border-bottom: 1px solid #222;\r\n}\r\n#mc-porpedido2-wrapper.is-dark .tablaIzquierda tr + tr td {\r\n  box-shadow: inset 0 1px 0 rgba(255,255,255,.05);\r\n}\r\n</style>");
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.AddMarkupContent(55, "\r\n\r\n");
+            builder.AddMarkupContent(56, "<style>\r\n/* ===== Wrapper ===== */\r\n#mc-porpedido2-wrapper {\r\n  height: 100%; max-height: 100%;\r\n  overflow-y: auto; overflow-x: hidden;\r\n  overscroll-behavior: contain;\r\n  -webkit-overflow-scrolling: touch;\r\n  touch-action: pan-y;\r\n  -webkit-tap-highlight-color: transparent;\r\n  user-select: none; -webkit-user-select: none;\r\n  cursor: grab; background: transparent;\r\n}\r\n#mc-porpedido2-wrapper.dragging { cursor: grabbing; }\r\n\r\n/* ===== Tabla base ===== */\r\n#mc-porpedido2-wrapper .tablaIzquierda {\r\n  width: 100%;\r\n  border-collapse: collapse;\r\n  table-layout: fixed;\r\n}\r\n#mc-porpedido2-wrapper .tablaIzquierda th,\r\n#mc-porpedido2-wrapper .tablaIzquierda td {\r\n  padding: 12px 8px;\r\n  text-align: left;\r\n  color: black;\r\n  overflow: hidden;\r\n  text-overflow: ellipsis;\r\n  white-space: nowrap;\r\n}\r\n\r\n/* Cabecera de grupo — modo claro */\r\n#mc-porpedido2-wrapper .cabecera-grupo th {\r\n  background-color: #111;   /* negro intenso */\r\n  color: white;\r\n  font-weight: bold;\r\n}\r\n\r\n/* Colgroup */\r\n#mc-porpedido2-wrapper .tablaIzquierda col.col-unidades { width: 20%; }\r\n#mc-porpedido2-wrapper .tablaIzquierda col.col-nombre   { width: 55%; }\r\n#mc-porpedido2-wrapper .tablaIzquierda col.col-hora     { width: 15%; }\r\n#mc-porpedido2-wrapper .tablaIzquierda col.col-acciones { width: 60px; }\r\n\r\n/* Filas */\r\n#mc-porpedido2-wrapper .tablaIzquierda td {\r\n  border: none;\r\n  cursor: pointer;\r\n}\r\n#mc-porpedido2-wrapper .tablaIzquierda tr.procesando td {\r\n  background-color: #28a745 !important;\r\n  color: white;\r\n}\r\n\r\n/* ===========================================================\r\n   MODO OSCURO local\r\n   =========================================================== */\r\n#mc-porpedido2-wrapper.is-dark .tablaIzquierda td,\r\n#mc-porpedido2-wrapper.is-dark .tablaIzquierda th {\r\n  color: #ffffff;   /* fuente siempre blanca */\r\n}\r\n#mc-porpedido2-wrapper.is-dark .cabecera-grupo th {\r\n  background: #111; /* negro intenso coherente */\r\n  border-bottom: 1px solid #222;\r\n}\r\n#mc-porpedido2-wrapper.is-dark .tablaIzquierda tr + tr td {\r\n  box-shadow: inset 0 1px 0 rgba(255,255,255,.05);\r\n}\r\n</style>");
         }
 
         protected override async Task OnInitializedAsync()

@@ -1,5 +1,6 @@
 using RenviRix.Models.DTOs;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using MonitorCocina7.Services;
@@ -72,8 +73,7 @@ namespace MonitorCocina7.Components.Pages
         /// diff renders. Each one must stay unique and constant per call site. Reusing one or
         /// computing it from loop data breaks the diffing.
         /// </summary>
-        protected override void BuildRenderTree(
-            Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             // —— Config de color en vivo (para umbrales)
             var c = EstadoGlobalService.ConfigColores;
@@ -123,13 +123,13 @@ namespace MonitorCocina7.Components.Pages
                 .ToList();
 
             // ---------- RENDER MANUAL A PLENO RENDIMIENTO ----------
-            __builder.OpenElement(0, "div");
-            __builder.AddAttribute(1, "class", $"tabla-wrapper {(ThemeService.IsDark ? "is-dark" : "")}");
-            __builder.AddAttribute(2, "id", "mc-pedidos-wrapper");
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", $"tabla-wrapper {(ThemeService.IsDark ? "is-dark" : "")}");
+            builder.AddAttribute(2, "id", "mc-pedidos-wrapper");
 
-            __builder.OpenElement(3, "table");
-            __builder.AddAttribute(4, "class", "tablaIzquierda");
-            __builder.AddMarkupContent(5, @"<colgroup><col class=""col-unidades"">
+            builder.OpenElement(3, "table");
+            builder.AddAttribute(4, "class", "tablaIzquierda");
+            builder.AddMarkupContent(5, @"<colgroup><col class=""col-unidades"">
             <col class=""col-nombre"">
             <col class=""col-tiempo"">
             <col class=""col-extra"">
@@ -139,13 +139,13 @@ namespace MonitorCocina7.Components.Pages
             // the "loading" message.
             if (!datosCargados)
             {
-                __builder.OpenElement(6, "tr");
-                __builder.OpenElement(7, "td");
-                __builder.AddAttribute(8, "colspan", "5");
-                __builder.AddAttribute(9, "style", "text-align:center");
-                __builder.AddContent(10, mensaje);
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.OpenElement(6, "tr");
+                builder.OpenElement(7, "td");
+                builder.AddAttribute(8, "colspan", "5");
+                builder.AddAttribute(9, "style", "text-align:center");
+                builder.AddContent(10, mensaje);
+                builder.CloseElement();
+                builder.CloseElement();
             }
             else if (grupos is not null && grupos.Any())
             {
@@ -153,15 +153,15 @@ namespace MonitorCocina7.Components.Pages
                 {
                     if (EstadoGlobalService.EsDemo)
                     {
-                        __builder.OpenElement(11, "tr");
-                        __builder.OpenElement(12, "td");
-                        __builder.AddAttribute(13, "colspan", "5");
-                        __builder.AddAttribute(14, "class", "demo-warning");
-                        __builder.AddMarkupContent(15, "\r\n                            ⚠️ Modo DEMO: solo se muestran los primeros ");
-                        __builder.AddContent(16, limiteDemo);
-                        __builder.AddMarkupContent(17, " productos por pedido.\r\n                        ");
-                        __builder.CloseElement();
-                        __builder.CloseElement();
+                        builder.OpenElement(11, "tr");
+                        builder.OpenElement(12, "td");
+                        builder.AddAttribute(13, "colspan", "5");
+                        builder.AddAttribute(14, "class", "demo-warning");
+                        builder.AddMarkupContent(15, "\r\n                            ⚠️ Modo DEMO: solo se muestran los primeros ");
+                        builder.AddContent(16, limiteDemo);
+                        builder.AddMarkupContent(17, " productos por pedido.\r\n                        ");
+                        builder.CloseElement();
+                        builder.CloseElement();
                     }
 
                     // Table number 0 means the bar.
@@ -170,67 +170,67 @@ namespace MonitorCocina7.Components.Pages
                     // cabecera grupo
                     var productosDelPedido = grupo.Productos;
 
-                    __builder.OpenElement(18, "tr");
-                    __builder.AddAttribute(19, "class", "cabecera-grupo");
+                    builder.OpenElement(18, "tr");
+                    builder.AddAttribute(19, "class", "cabecera-grupo");
 
-                    __builder.OpenElement(20, "th");
-                    __builder.AddContent(21, "Ped: ");
-                    __builder.AddContent(22, grupo.Pedido);
-                    __builder.CloseElement();
+                    builder.OpenElement(20, "th");
+                    builder.AddContent(21, "Ped: ");
+                    builder.AddContent(22, grupo.Pedido);
+                    builder.CloseElement();
 
-                    __builder.AddMarkupContent(23, "\r\n                    ");
+                    builder.AddMarkupContent(23, "\r\n                    ");
 
                     // 👇 Primera tarjeta: Mesa X + 👥 N (insertado UNAVEZ por grupo)
-                    __builder.OpenElement(24, "th");
-                    __builder.AddContent(25, esBarra ? "Barra" : $"Mesa {grupo.Mesa}");
+                    builder.OpenElement(24, "th");
+                    builder.AddContent(25, esBarra ? "Barra" : $"Mesa {grupo.Mesa}");
 
                     // The diner badge is left out when the count is 0 or negative.
                     if (grupo.Comensales > 0)
                     {
                         // Estilo inline con font-weight:normal para contrarrestar el heredado (bold)
-                        __builder.OpenElement(26, "span");
-                        __builder.AddAttribute(27, "style", "margin-left: 8px; font-weight:normal; font-size:12px; background:rgba(255,255,255,0.15); padding:3px 8px; border-radius:999px; display:inline-flex; align-items:center;");
-                        __builder.AddAttribute(28, "title", "Comensales");
-                        __builder.AddMarkupContent(29, @"<svg xmlns=""http://www.w3.org/2000/svg"" width=""13"" height=""13"" fill=""currentColor"" viewBox=""0 0 16 16"" style=""margin-right:4px;""><path d=""M7 14s-1 0-1-1 1-4 5-4 5 3 5 4-1 1-1 1H7Zm4-6a3 3 0 1 0 0-6 3 3 0 0 0 0 6Zm-5.784 6A2.238 2.238 0 0 1 5 13c0-1.355.68-2.75 1.936-3.72A6.325 6.325 0 0 0 5 9c-4 0-5 3-5 4s1 1 1 1h4.216ZM4.5 8a2.5 2.5 0 1 0 0-5 2.5 2.5 0 0 0 0 5Z""></path></svg>
+                        builder.OpenElement(26, "span");
+                        builder.AddAttribute(27, "style", "margin-left: 8px; font-weight:normal; font-size:12px; background:rgba(255,255,255,0.15); padding:3px 8px; border-radius:999px; display:inline-flex; align-items:center;");
+                        builder.AddAttribute(28, "title", "Comensales");
+                        builder.AddMarkupContent(29, @"<svg xmlns=""http://www.w3.org/2000/svg"" width=""13"" height=""13"" fill=""currentColor"" viewBox=""0 0 16 16"" style=""margin-right:4px;""><path d=""M7 14s-1 0-1-1 1-4 5-4 5 3 5 4-1 1-1 1H7Zm4-6a3 3 0 1 0 0-6 3 3 0 0 0 0 6Zm-5.784 6A2.238 2.238 0 0 1 5 13c0-1.355.68-2.75 1.936-3.72A6.325 6.325 0 0 0 5 9c-4 0-5 3-5 4s1 1 1 1h4.216ZM4.5 8a2.5 2.5 0 1 0 0-5 2.5 2.5 0 0 0 0 5Z""></path></svg>
                                 ");
-                        __builder.AddContent(30, grupo.Comensales);
-                        __builder.CloseElement(); // /span
+                        builder.AddContent(30, grupo.Comensales);
+                        builder.CloseElement(); // /span
                     }
 
-                    __builder.CloseElement(); // </th>
+                    builder.CloseElement(); // </th>
 
-                    __builder.AddMarkupContent(31, "\r\n                    ");
+                    builder.AddMarkupContent(31, "\r\n                    ");
 
                     // Resto de celdas SIN repetir comensales
-                    __builder.OpenElement(32, "th");
-                    __builder.AddContent(33, grupo.Cajero);
-                    __builder.CloseElement();
+                    builder.OpenElement(32, "th");
+                    builder.AddContent(33, grupo.Cajero);
+                    builder.CloseElement();
 
-                    __builder.AddMarkupContent(34, "\r\n                    ");
+                    builder.AddMarkupContent(34, "\r\n                    ");
 
-                    __builder.OpenElement(35, "th");
-                    __builder.AddContent(36, grupo.Hora);
-                    __builder.CloseElement();
+                    builder.OpenElement(35, "th");
+                    builder.AddContent(36, grupo.Hora);
+                    builder.CloseElement();
 
-                    __builder.AddMarkupContent(37, "\r\n                    ");
-                    __builder.OpenElement(38, "th");
-                    __builder.AddAttribute(39, "class", "th-acciones");
-                    __builder.OpenElement(40, "button");
-                    __builder.AddAttribute(41, "class", "btn-icon");
-                    __builder.AddAttribute(42, "title", "Pasar todos los productos del pedido al siguiente estado");
+                    builder.AddMarkupContent(37, "\r\n                    ");
+                    builder.OpenElement(38, "th");
+                    builder.AddAttribute(39, "class", "th-acciones");
+                    builder.OpenElement(40, "button");
+                    builder.AddAttribute(41, "class", "btn-icon");
+                    builder.AddAttribute(42, "title", "Pasar todos los productos del pedido al siguiente estado");
                     // productosDelPedido is the demo-trimmed list of this group. The button acts
                     // on exactly what is displayed.
-                    __builder.AddAttribute(43, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
+                    builder.AddAttribute(43, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
                         ConfirmarPasarSiguienteEstadoPedido(productosDelPedido, grupo.Pedido, grupo.Mesa)));
                     // This stops the header click from bubbling into any ancestor click handler.
-                    __builder.AddEventStopPropagationAttribute(44, "onclick", true);
+                    builder.AddEventStopPropagationAttribute(44, "onclick", true);
                     // SVG "doble flecha"
-                    __builder.AddMarkupContent(45, @"<svg xmlns=""http://www.w3.org/2000/svg"" viewBox=""0 0 16 16"" fill=""currentColor""><path fill-rule=""evenodd"" d=""M3.646 1.646a.5.5 0 0 1 .708 0l5 5a.5.5 0 0 1 0 .708l-5 5a.5.5 0 1 1-.708-.708L8.293 7.5 3.646 2.854a.5.5 0 0 1 0-.708z""></path>
+                    builder.AddMarkupContent(45, @"<svg xmlns=""http://www.w3.org/2000/svg"" viewBox=""0 0 16 16"" fill=""currentColor""><path fill-rule=""evenodd"" d=""M3.646 1.646a.5.5 0 0 1 .708 0l5 5a.5.5 0 0 1 0 .708l-5 5a.5.5 0 1 1-.708-.708L8.293 7.5 3.646 2.854a.5.5 0 0 1 0-.708z""></path>
                                 <path fill-rule=""evenodd"" d=""M7.646 1.646a.5.5 0 0 1 .708 0l5 5a.5.5 0 0 1 0 .708l-5 5a.5.5 0 1 1-.708-.708L12.293 7.5 7.646 2.854a.5.5 0 0 1 0-.708z""></path></svg>");
-                    __builder.CloseElement(); // </button>
-                    __builder.CloseElement(); // </th>
+                    builder.CloseElement(); // </button>
+                    builder.CloseElement(); // </th>
 
-                    __builder.CloseElement(); // </tr>
+                    builder.CloseElement(); // </tr>
 
                     // líneas productos
                     foreach (var pedido in grupo.Productos)
@@ -248,81 +248,81 @@ namespace MonitorCocina7.Components.Pages
 
                         string claseFila = enProcesamiento ? "mc-procesando" : claseTiempo;
 
-                        __builder.OpenElement(46, "tr");
-                        __builder.AddAttribute(47, "class", claseFila);
+                        builder.OpenElement(46, "tr");
+                        builder.AddAttribute(47, "class", claseFila);
                         // A click on the row switches between Procesando and Sigue. It never
                         // reaches Elaborado.
-                        __builder.AddAttribute(48, "onclick",
+                        builder.AddAttribute(48, "onclick",
                             EventCallback.Factory.Create<MouseEventArgs>(this, () => ActualizarEstadoAsync(pedido)));
 
-                        __builder.OpenElement(49, "td");
-                        __builder.AddAttribute(50, "class", "unidades");
-                        __builder.AddContent(51, "x ");
-                        __builder.AddContent(52, pedido.Cantidad);
-                        __builder.CloseElement();
+                        builder.OpenElement(49, "td");
+                        builder.AddAttribute(50, "class", "unidades");
+                        builder.AddContent(51, "x ");
+                        builder.AddContent(52, pedido.Cantidad);
+                        builder.CloseElement();
 
-                        __builder.AddMarkupContent(53, "\r\n                        ");
+                        builder.AddMarkupContent(53, "\r\n                        ");
 
-                        __builder.OpenElement(54, "td");
-                        __builder.AddAttribute(55, "class", "nombreProducto");
-                        __builder.AddContent(56, pedido.Nombre);
-                        __builder.CloseElement();
+                        builder.OpenElement(54, "td");
+                        builder.AddAttribute(55, "class", "nombreProducto");
+                        builder.AddContent(56, pedido.Nombre);
+                        builder.CloseElement();
 
-                        __builder.AddMarkupContent(57, "\r\n                        ");
+                        builder.AddMarkupContent(57, "\r\n                        ");
 
-                        __builder.OpenElement(58, "td");
-                        __builder.AddAttribute(59, "class", "tiempoPedido");
-                        __builder.AddContent(60, tiempoTexto);
-                        __builder.CloseElement();
+                        builder.OpenElement(58, "td");
+                        builder.AddAttribute(59, "class", "tiempoPedido");
+                        builder.AddContent(60, tiempoTexto);
+                        builder.CloseElement();
 
-                        __builder.AddMarkupContent(61, "\r\n                        <td class=\"extra\"></td>\r\n                        ");
+                        builder.AddMarkupContent(61, "\r\n                        <td class=\"extra\"></td>\r\n                        ");
 
-                        __builder.OpenElement(62, "td");
-                        __builder.AddAttribute(63, "class", "btnElaborado");
+                        builder.OpenElement(62, "td");
+                        builder.AddAttribute(63, "class", "btnElaborado");
                         // Lines of type "N" get no Elaborado button. They can only be switched
                         // from the row.
                         if (pedido.Tipo != "N")
                         {
-                            __builder.OpenElement(64, "button");
-                            __builder.AddAttribute(65, "class", "btn-icon");
-                            __builder.AddAttribute(66, "title", "Marcar como Elaborado");
-                            __builder.AddAttribute(67, "onclick",
+                            builder.OpenElement(64, "button");
+                            builder.AddAttribute(65, "class", "btn-icon");
+                            builder.AddAttribute(66, "title", "Marcar como Elaborado");
+                            builder.AddAttribute(67, "onclick",
                                 EventCallback.Factory.Create<MouseEventArgs>(this, () => ActualizarEstadoAsync(pedido, "Elaborado")));
                             // Without this, pressing Elaborado would also fire the row click and
                             // send a second state change.
-                            __builder.AddEventStopPropagationAttribute(68, "onclick", true);
-                            __builder.AddMarkupContent(69, @"<svg xmlns=""http://www.w3.org/2000/svg"" viewBox=""0 0 16 16"" fill=""currentColor""><path fill-rule=""evenodd"" d=""M4 8a.5.5 0 0 1 .5-.5h5.793L8.146 5.354a.5.5 0 1 1 .708-.708l3 3a.5.5 0 0 1 0 .708l-3 3a.5.5 0 0 1-.708-.708L10.293 8.5H4.5A.5.5 0 0 1 4 8""></path></svg>");
-                            __builder.CloseElement();
+                            builder.AddEventStopPropagationAttribute(68, "onclick", true);
+                            builder.AddMarkupContent(69, @"<svg xmlns=""http://www.w3.org/2000/svg"" viewBox=""0 0 16 16"" fill=""currentColor""><path fill-rule=""evenodd"" d=""M4 8a.5.5 0 0 1 .5-.5h5.793L8.146 5.354a.5.5 0 1 1 .708-.708l3 3a.5.5 0 0 1 0 .708l-3 3a.5.5 0 0 1-.708-.708L10.293 8.5H4.5A.5.5 0 0 1 4 8""></path></svg>");
+                            builder.CloseElement();
                         }
 
-                        __builder.CloseElement();
-                        __builder.CloseElement();
+                        builder.CloseElement();
+                        builder.CloseElement();
                     }
                 }
             }
             else
             {
-                __builder.AddMarkupContent(70, "<tr><td colspan=\"5\" style=\"text-align:center\">No hay pedidos disponibles.</td></tr>");
+                builder.AddMarkupContent(70, "<tr><td colspan=\"5\" style=\"text-align:center\">No hay pedidos disponibles.</td></tr>");
             }
 
-            __builder.CloseElement(); // </table>
-            __builder.CloseElement(); // </div>
+            builder.CloseElement(); // </table>
+            builder.CloseElement(); // </div>
 
-            __builder.AddMarkupContent(71, "\r\n\r\n\r\n");
+            builder.AddMarkupContent(71, "\r\n\r\n\r\n");
 
             // Diálogo confirmación
-            __builder.OpenComponent<MonitorCocina7.Components.Layout.DialogConfirmacion>(72);
-            __builder.AddComponentParameter(73, "Titulo", "Confirmación");
-            __builder.AddComponentParameter(74, "Mensaje", _mensajeDialogo);
-            __builder.AddComponentParameter(75, "Visible", _mostrarDialogoConfirmacion);
-            __builder.AddComponentParameter(76, "VisibleChanged", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<bool>>(EventCallback.Factory.Create<bool>(this, (v) => _mostrarDialogoConfirmacion = v)));
-            __builder.AddComponentParameter(77, "OnConfirmado", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<bool>>(EventCallback.Factory.Create<bool>(this, OnConfirmadoPasarSiguientePedido)));
-            __builder.CloseComponent();
+            builder.OpenComponent<MonitorCocina7.Components.Layout.DialogConfirmacion>(72);
+            builder.AddComponentParameter(73, "Titulo", "Confirmación");
+            builder.AddComponentParameter(74, "Mensaje", _mensajeDialogo);
+            builder.AddComponentParameter(75, "Visible", _mostrarDialogoConfirmacion);
+            builder.AddComponentParameter(76, "VisibleChanged", EventCallback.Factory.Create<bool>(this, v => _mostrarDialogoConfirmacion = v));
+            builder.AddComponentParameter(77, "OnConfirmado", EventCallback.Factory.Create<bool>(this, OnConfirmadoPasarSiguientePedido));
+            builder.CloseComponent();
 
-            __builder.AddMarkupContent(78, "\r\n\r\n\r\n");
+            builder.AddMarkupContent(78, "\r\n\r\n\r\n");
 
             // ---------- CSS ----------
-            __builder.AddMarkupContent(79, @"<style>
+            builder.AddMarkupContent(79, @"<style>
     /* ===== Wrapper con scroll/drag y sin selección al arrastrar ===== */
     #mc-pedidos-wrapper {
         height: 100%;

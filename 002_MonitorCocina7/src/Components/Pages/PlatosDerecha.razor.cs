@@ -39,27 +39,27 @@ namespace MonitorCocina7.Components.Pages
         private PeriodicTimer? _pollTimer;
 
         // === Render ===
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             var grupos = ObtenerPedidosAgrupados();
 
-            __builder.OpenElement(0, "div");
+            builder.OpenElement(0, "div");
             // The is-dark class switches on the local dark-mode rules at the end of EstilosCss; in
             // light mode a null is appended, which adds nothing to the class string.
-            __builder.AddAttribute(1, "class", "tabla-wrapper " + (ThemeService.IsDark ? "is-dark" : null));
-            __builder.AddAttribute(2, "id", "mc-derecha-wrapper");
-            __builder.OpenElement(3, "table");
-            __builder.AddAttribute(4, "class", "tablaIzquierda");
-            __builder.AddMarkupContent(5, "<colgroup><col class=\"col-unidades\">\r\n            <col class=\"col-nombre\">\r\n            <col class=\"col-cliente\">\r\n            <col class=\"col-mesa\">\r\n            <col class=\"col-hora\">\r\n            <col class=\"col-acciones\"></colgroup>");
+            builder.AddAttribute(1, "class", "tabla-wrapper " + (ThemeService.IsDark ? "is-dark" : null));
+            builder.AddAttribute(2, "id", "mc-derecha-wrapper");
+            builder.OpenElement(3, "table");
+            builder.AddAttribute(4, "class", "tablaIzquierda");
+            builder.AddMarkupContent(5, "<colgroup><col class=\"col-unidades\">\r\n            <col class=\"col-nombre\">\r\n            <col class=\"col-cliente\">\r\n            <col class=\"col-mesa\">\r\n            <col class=\"col-hora\">\r\n            <col class=\"col-acciones\"></colgroup>");
 
             if (!datosCargados)
             {
-                __builder.OpenElement(6, "tr");
-                __builder.OpenElement(7, "td");
-                __builder.AddAttribute(8, "colspan", "6");
-                __builder.AddContent(9, error);
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.OpenElement(6, "tr");
+                builder.OpenElement(7, "td");
+                builder.AddAttribute(8, "colspan", "6");
+                builder.AddContent(9, error);
+                builder.CloseElement();
+                builder.CloseElement();
             }
             else if (grupos.Any())
             {
@@ -67,82 +67,82 @@ namespace MonitorCocina7.Components.Pages
                 {
                     foreach (var pedido in grupo.Productos)
                     {
-                        __builder.OpenElement(10, "tr");
+                        builder.OpenElement(10, "tr");
 
-                        __builder.OpenElement(11, "td");
-                        __builder.AddAttribute(12, "class", "unidadesTbDr");
-                        __builder.AddContent(13, "x ");
-                        __builder.AddContent(14, pedido.Cantidad);
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(15, "\r\n                        ");
+                        builder.OpenElement(11, "td");
+                        builder.AddAttribute(12, "class", "unidadesTbDr");
+                        builder.AddContent(13, "x ");
+                        builder.AddContent(14, pedido.Cantidad);
+                        builder.CloseElement();
+                        builder.AddMarkupContent(15, "\r\n                        ");
 
-                        __builder.OpenElement(16, "td");
-                        __builder.AddAttribute(17, "class", "nombreProductoTbDr");
-                        __builder.AddContent(18, pedido.Nombre);
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(19, "\r\n                        ");
+                        builder.OpenElement(16, "td");
+                        builder.AddAttribute(17, "class", "nombreProductoTbDr");
+                        builder.AddContent(18, pedido.Nombre);
+                        builder.CloseElement();
+                        builder.AddMarkupContent(19, "\r\n                        ");
 
-                        __builder.OpenElement(20, "td");
-                        __builder.AddAttribute(21, "class", "cliente");
-                        __builder.AddContent(22, pedido.NombreCajero);
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(23, "\r\n                        ");
+                        builder.OpenElement(20, "td");
+                        builder.AddAttribute(21, "class", "cliente");
+                        builder.AddContent(22, pedido.NombreCajero);
+                        builder.CloseElement();
+                        builder.AddMarkupContent(23, "\r\n                        ");
 
-                        __builder.OpenElement(24, "td");
-                        __builder.AddAttribute(25, "class", "mesa");
+                        builder.OpenElement(24, "td");
+                        builder.AddAttribute(25, "class", "mesa");
                         // Table number 0 means bar service.
-                        __builder.AddContent(26, grupo.Mesa == 0 ? "Barra" : $"Mesa : {grupo.Mesa}");
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(27, "\r\n                        ");
+                        builder.AddContent(26, grupo.Mesa == 0 ? "Barra" : $"Mesa : {grupo.Mesa}");
+                        builder.CloseElement();
+                        builder.AddMarkupContent(27, "\r\n                        ");
 
-                        __builder.OpenElement(28, "td");
-                        __builder.AddAttribute(29, "class", "tiempoPedidoTbDr");
-                        __builder.AddContent(30, pedido.Hora);
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(31, "\r\n                        ");
+                        builder.OpenElement(28, "td");
+                        builder.AddAttribute(29, "class", "tiempoPedidoTbDr");
+                        builder.AddContent(30, pedido.Hora);
+                        builder.CloseElement();
+                        builder.AddMarkupContent(31, "\r\n                        ");
 
-                        __builder.OpenElement(32, "td");
-                        __builder.AddAttribute(33, "class", "td-acciones");
-                        __builder.OpenElement(34, "button");
-                        __builder.AddAttribute(35, "class", "btn-icon");
-                        __builder.AddAttribute(36, "title", "Marcar como pendiente");
+                        builder.OpenElement(32, "td");
+                        builder.AddAttribute(33, "class", "td-acciones");
+                        builder.OpenElement(34, "button");
+                        builder.AddAttribute(35, "class", "btn-icon");
+                        builder.AddAttribute(36, "title", "Marcar como pendiente");
                         // The lambda captures this iteration's pedido; foreach gives each
                         // iteration its own variable, so every button targets its own dish.
-                        __builder.AddAttribute(37, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ConfirmarMarcarComoPendiente(pedido)));
+                        builder.AddAttribute(37, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ConfirmarMarcarComoPendiente(pedido)));
                         // Stops the click from bubbling to any row or parent handler, such as the
                         // drag-scroll behaviour on the wrapper.
-                        __builder.AddEventStopPropagationAttribute(38, "onclick", true);
-                        __builder.AddMarkupContent(39, "<svg xmlns=\"http://www.w3.org/2000/svg\" viewBox=\"0 0 16 16\" fill=\"currentColor\" aria-hidden=\"true\"><path fill-rule=\"evenodd\" d=\"M12 8a.5.5 0 0 1-.5.5H5.707l2.147 2.146a.5.5 0 0 1-.708.708l-3-3a.5.5 0 0 1 0-.708l3-3a.5.5 0 1 1 .708.708L5.707 7.5H11.5A.5.5 0 0 1 12 8\"></path></svg>");
-                        __builder.CloseElement();
-                        __builder.CloseElement();
+                        builder.AddEventStopPropagationAttribute(38, "onclick", true);
+                        builder.AddMarkupContent(39, "<svg xmlns=\"http://www.w3.org/2000/svg\" viewBox=\"0 0 16 16\" fill=\"currentColor\" aria-hidden=\"true\"><path fill-rule=\"evenodd\" d=\"M12 8a.5.5 0 0 1-.5.5H5.707l2.147 2.146a.5.5 0 0 1-.708.708l-3-3a.5.5 0 0 1 0-.708l3-3a.5.5 0 1 1 .708.708L5.707 7.5H11.5A.5.5 0 0 1 12 8\"></path></svg>");
+                        builder.CloseElement();
+                        builder.CloseElement();
 
-                        __builder.CloseElement();
+                        builder.CloseElement();
                     }
                 }
             }
             else
             {
-                __builder.AddMarkupContent(40, "<tr><td colspan=\"6\">No hay pedidos disponibles.</td></tr>");
+                builder.AddMarkupContent(40, "<tr><td colspan=\"6\">No hay pedidos disponibles.</td></tr>");
             }
 
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.CloseElement();
+            builder.CloseElement();
 
             // The dialog is in the tree only while the flag is set. Visible is always passed as
             // true, and closing is handled by clearing the flag through VisibleChanged or
             // RespuestaConfirmacion.
             if (mostrarDialogoConfirmacion)
             {
-                __builder.OpenComponent<DialogConfirmacion>(41);
-                __builder.AddComponentParameter(42, "Visible", true);
-                __builder.AddComponentParameter(43, "VisibleChanged", EventCallback.Factory.Create<bool>(this, (bool valor) => { mostrarDialogoConfirmacion = valor; }));
-                __builder.AddComponentParameter(44, "Titulo", "Confirmar acción");
-                __builder.AddComponentParameter(45, "Mensaje", MensajeConfirmacion);
-                __builder.AddComponentParameter(46, "OnConfirmado", EventCallback.Factory.Create<bool>(this, RespuestaConfirmacion));
-                __builder.CloseComponent();
+                builder.OpenComponent<DialogConfirmacion>(41);
+                builder.AddComponentParameter(42, "Visible", true);
+                builder.AddComponentParameter(43, "VisibleChanged", EventCallback.Factory.Create<bool>(this, (bool valor) => { mostrarDialogoConfirmacion = valor; }));
+                builder.AddComponentParameter(44, "Titulo", "Confirmar acción");
+                builder.AddComponentParameter(45, "Mensaje", MensajeConfirmacion);
+                builder.AddComponentParameter(46, "OnConfirmado", EventCallback.Factory.Create<bool>(this, RespuestaConfirmacion));
+                builder.CloseComponent();
             }
 
-            __builder.AddMarkupContent(47, EstilosCss);
+            builder.AddMarkupContent(47, EstilosCss);
         }
 
         protected override async Task OnInitializedAsync()

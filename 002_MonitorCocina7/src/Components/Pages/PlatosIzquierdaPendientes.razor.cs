@@ -1,5 +1,6 @@
 using RenviRix.Models.DTOs;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using MonitorCocina7.Components.Layout;
@@ -44,7 +45,7 @@ namespace MonitorCocina7.Components.Pages
         /// unique within this method. Blazor diffs by sequence number, and renumbering or computing
         /// them would make it rebuild or mismatch elements between renders.
         /// </summary>
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             var cfgPP = EstadoGlobalService.ConfigColores;
 
@@ -92,14 +93,14 @@ namespace MonitorCocina7.Components.Pages
                 productosAgrupados = productosAgrupados?.Take(demoCount).ToList();
 
             // ⬇️ Árbol de render a mano
-            __builder.OpenElement(0, "div");
-            __builder.AddAttribute(1, "class", "tabla-wrapper " + (ThemeService.IsDark ? "is-dark" : ""));
-            __builder.AddAttribute(2, "id", "mc-productos-wrapper");
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "tabla-wrapper " + (ThemeService.IsDark ? "is-dark" : ""));
+            builder.AddAttribute(2, "id", "mc-productos-wrapper");
 
-            __builder.OpenElement(3, "table");
-            __builder.AddAttribute(4, "class", "tablaIzquierda");
+            builder.OpenElement(3, "table");
+            builder.AddAttribute(4, "class", "tablaIzquierda");
 
-            __builder.AddMarkupContent(5, @"<colgroup><col class=""col-mesa"">
+            builder.AddMarkupContent(5, @"<colgroup><col class=""col-mesa"">
       <col class=""col-unidades"">
       <col class=""col-hora"">
       <col class=""col-tiempo"">
@@ -111,12 +112,12 @@ namespace MonitorCocina7.Components.Pages
             // spanning all six columns.
             if (!datosCargados)
             {
-                __builder.OpenElement(6, "tr");
-                __builder.OpenElement(7, "td");
-                __builder.AddAttribute(8, "colspan", "6");
-                __builder.AddContent(9, error);
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.OpenElement(6, "tr");
+                builder.OpenElement(7, "td");
+                builder.AddAttribute(8, "colspan", "6");
+                builder.AddContent(9, error);
+                builder.CloseElement();
+                builder.CloseElement();
             }
             else if (productosAgrupados != null && productosAgrupados.Any())
             {
@@ -124,54 +125,54 @@ namespace MonitorCocina7.Components.Pages
                 {
                     if (EstadoGlobalService.EsDemo)
                     {
-                        __builder.OpenElement(10, "tr");
-                        __builder.OpenElement(11, "td");
-                        __builder.AddAttribute(12, "colspan", "6");
-                        __builder.AddAttribute(13, "class", "demo-warning");
-                        __builder.AddMarkupContent(14, @"
+                        builder.OpenElement(10, "tr");
+                        builder.OpenElement(11, "td");
+                        builder.AddAttribute(12, "colspan", "6");
+                        builder.AddAttribute(13, "class", "demo-warning");
+                        builder.AddMarkupContent(14, @"
                             ⚠️ Modo DEMO: solo se muestran los primeros ");
-                        __builder.AddContent(15, demoCount);
-                        __builder.AddMarkupContent(16, @" platos.
+                        builder.AddContent(15, demoCount);
+                        builder.AddMarkupContent(16, @" platos.
                         ");
-                        __builder.CloseElement();
-                        __builder.CloseElement();
+                        builder.CloseElement();
+                        builder.CloseElement();
                     }
 
                     // Copied into a local so the header button's lambda holds this group's own
                     // list.
                     var lineasDelProducto = grupo.Pedidos;
 
-                    __builder.OpenElement(17, "tr");
-                    __builder.AddAttribute(18, "class", "cabecera-grupo");
-                    __builder.OpenElement(19, "th");
-                    __builder.AddAttribute(20, "class", "unidades");
-                    __builder.AddContent(21, "x ");
-                    __builder.AddContent(22, grupo.TotalCantidad);
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(23, @"
+                    builder.OpenElement(17, "tr");
+                    builder.AddAttribute(18, "class", "cabecera-grupo");
+                    builder.OpenElement(19, "th");
+                    builder.AddAttribute(20, "class", "unidades");
+                    builder.AddContent(21, "x ");
+                    builder.AddContent(22, grupo.TotalCantidad);
+                    builder.CloseElement();
+                    builder.AddMarkupContent(23, @"
                 ");
-                    __builder.OpenElement(24, "th");
-                    __builder.AddAttribute(25, "class", "nombreProducto");
-                    __builder.AddAttribute(26, "colspan", "4");
-                    __builder.AddContent(27, grupo.Producto.Nombre);
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(28, @"
+                    builder.OpenElement(24, "th");
+                    builder.AddAttribute(25, "class", "nombreProducto");
+                    builder.AddAttribute(26, "colspan", "4");
+                    builder.AddContent(27, grupo.Producto.Nombre);
+                    builder.CloseElement();
+                    builder.AddMarkupContent(28, @"
                 ");
-                    __builder.OpenElement(29, "th");
-                    __builder.AddAttribute(30, "class", "th-acciones");
+                    builder.OpenElement(29, "th");
+                    builder.AddAttribute(30, "class", "th-acciones");
 
-                    __builder.OpenElement(31, "button");
-                    __builder.AddAttribute(32, "class", "btn-icon");
-                    __builder.AddAttribute(33, "title", "Pasar todas las líneas de este producto al siguiente estado");
-                    __builder.AddAttribute(34, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ConfirmarPasarSiguienteEstadoProducto(lineasDelProducto, grupo.Producto.Nombre)));
+                    builder.OpenElement(31, "button");
+                    builder.AddAttribute(32, "class", "btn-icon");
+                    builder.AddAttribute(33, "title", "Pasar todas las líneas de este producto al siguiente estado");
+                    builder.AddAttribute(34, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ConfirmarPasarSiguienteEstadoProducto(lineasDelProducto, grupo.Producto.Nombre)));
                     // Keeps the header button's click from bubbling to enclosing elements.
-                    __builder.AddEventStopPropagationAttribute(35, "onclick", true);
-                    __builder.AddMarkupContent(36, @"<svg xmlns=""http://www.w3.org/2000/svg"" viewBox=""0 0 16 16"" fill=""currentColor""><path fill-rule=""evenodd"" d=""M3.646 1.646a.5.5 0 0 1 .708 0l5 5a.5.5 0 0 1 0 .708l-5 5a.5.5 0 1 1-.708-.708L8.293 7.5 3.646 2.854a.5.5 0 0 1 0-.708z""></path>
+                    builder.AddEventStopPropagationAttribute(35, "onclick", true);
+                    builder.AddMarkupContent(36, @"<svg xmlns=""http://www.w3.org/2000/svg"" viewBox=""0 0 16 16"" fill=""currentColor""><path fill-rule=""evenodd"" d=""M3.646 1.646a.5.5 0 0 1 .708 0l5 5a.5.5 0 0 1 0 .708l-5 5a.5.5 0 1 1-.708-.708L8.293 7.5 3.646 2.854a.5.5 0 0 1 0-.708z""></path>
                             <path fill-rule=""evenodd"" d=""M7.646 1.646a.5.5 0 0 1 .708 0l5 5a.5.5 0 0 1 0 .708l-5 5a.5.5 0 1 1-.708-.708L12.293 7.5 7.646 2.854a.5.5 0 0 1 0-.708z""></path></svg>");
-                    __builder.CloseElement(); // button
+                    builder.CloseElement(); // button
 
-                    __builder.CloseElement(); // th
-                    __builder.CloseElement(); // tr
+                    builder.CloseElement(); // th
+                    builder.CloseElement(); // tr
 
                     foreach (var pedido in grupo.Pedidos)
                     {
@@ -187,82 +188,82 @@ namespace MonitorCocina7.Components.Pages
                                                    cfgPP.UmbralVerdeMin, cfgPP.UmbralAmarilloMin);
                         var clasePedido = (esElaborado || esEjecutando) ? "mc-procesando" : colorEstadoParaEsteCalcu;
 
-                        __builder.OpenElement(37, "tr");
-                        __builder.AddAttribute(38, "class", clasePedido);
+                        builder.OpenElement(37, "tr");
+                        builder.AddAttribute(38, "class", clasePedido);
                         // Clicking the row toggles the line: Procesando goes to Sigue, and
                         // anything else goes to Procesando.
-                        __builder.AddAttribute(39, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ActualizarEstadoAsync(pedido)));
+                        builder.AddAttribute(39, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ActualizarEstadoAsync(pedido)));
 
-                        __builder.OpenElement(40, "td");
-                        __builder.AddAttribute(41, "class", "mesa");
+                        builder.OpenElement(40, "td");
+                        builder.AddAttribute(41, "class", "mesa");
                         // Table number 0 is shown as the bar.
-                        __builder.AddContent(42, pedido.NrMesa == 0 ? "Barra" : $"Mesa : {pedido.NrMesa}");
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(43, @"
+                        builder.AddContent(42, pedido.NrMesa == 0 ? "Barra" : $"Mesa : {pedido.NrMesa}");
+                        builder.CloseElement();
+                        builder.AddMarkupContent(43, @"
                     ");
-                        __builder.OpenElement(44, "td");
-                        __builder.AddAttribute(45, "class", "unidades");
-                        __builder.AddContent(46, "x ");
-                        __builder.AddContent(47, pedido.Cantidad);
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(48, @"
+                        builder.OpenElement(44, "td");
+                        builder.AddAttribute(45, "class", "unidades");
+                        builder.AddContent(46, "x ");
+                        builder.AddContent(47, pedido.Cantidad);
+                        builder.CloseElement();
+                        builder.AddMarkupContent(48, @"
                     ");
-                        __builder.OpenElement(49, "td");
-                        __builder.AddAttribute(50, "class", "hora");
-                        __builder.AddContent(51, pedido.Hora);
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(52, @"
+                        builder.OpenElement(49, "td");
+                        builder.AddAttribute(50, "class", "hora");
+                        builder.AddContent(51, pedido.Hora);
+                        builder.CloseElement();
+                        builder.AddMarkupContent(52, @"
                     ");
-                        __builder.OpenElement(53, "td");
-                        __builder.AddAttribute(54, "class", "tiempoPedido");
-                        __builder.AddContent(55, claseEstadoTiempo);
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(56, @"
+                        builder.OpenElement(53, "td");
+                        builder.AddAttribute(54, "class", "tiempoPedido");
+                        builder.AddContent(55, claseEstadoTiempo);
+                        builder.CloseElement();
+                        builder.AddMarkupContent(56, @"
                     ");
-                        __builder.OpenElement(57, "td");
-                        __builder.AddAttribute(58, "class", "cliente");
-                        __builder.AddContent(59, pedido.NombreCajero);
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(60, @"
+                        builder.OpenElement(57, "td");
+                        builder.AddAttribute(58, "class", "cliente");
+                        builder.AddContent(59, pedido.NombreCajero);
+                        builder.CloseElement();
+                        builder.AddMarkupContent(60, @"
                     ");
-                        __builder.OpenElement(61, "td");
-                        __builder.AddAttribute(62, "class", "btnElaborado");
+                        builder.OpenElement(61, "td");
+                        builder.AddAttribute(62, "class", "btnElaborado");
 
-                        __builder.OpenElement(63, "button");
-                        __builder.AddAttribute(64, "class", "btn-icon");
-                        __builder.AddAttribute(65, "title", "Marcar como Elaborado");
-                        __builder.AddAttribute(66, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ActualizarEstadoAsync(pedido, "Elaborado")));
+                        builder.OpenElement(63, "button");
+                        builder.AddAttribute(64, "class", "btn-icon");
+                        builder.AddAttribute(65, "title", "Marcar como Elaborado");
+                        builder.AddAttribute(66, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ActualizarEstadoAsync(pedido, "Elaborado")));
                         // Stops the click from also reaching the row's onclick, which would send a
                         // second, different state change for the same line.
-                        __builder.AddEventStopPropagationAttribute(67, "onclick", true);
-                        __builder.AddMarkupContent(68, @"<svg xmlns=""http://www.w3.org/2000/svg"" viewBox=""0 0 16 16"" fill=""currentColor""><path fill-rule=""evenodd"" d=""M4 8a.5.5 0 0 1 .5-.5h5.793L8.146 5.354a.5.5 0 1 1 .708-.708l3 3a.5.5 0 0 1 0 .708l-3 3a.5.5 0 0 1-.708-.708L10.293 8.5H4.5A.5.5 0 0 1 4 8""></path></svg>");
-                        __builder.CloseElement(); // button
+                        builder.AddEventStopPropagationAttribute(67, "onclick", true);
+                        builder.AddMarkupContent(68, @"<svg xmlns=""http://www.w3.org/2000/svg"" viewBox=""0 0 16 16"" fill=""currentColor""><path fill-rule=""evenodd"" d=""M4 8a.5.5 0 0 1 .5-.5h5.793L8.146 5.354a.5.5 0 1 1 .708-.708l3 3a.5.5 0 0 1 0 .708l-3 3a.5.5 0 0 1-.708-.708L10.293 8.5H4.5A.5.5 0 0 1 4 8""></path></svg>");
+                        builder.CloseElement(); // button
 
-                        __builder.CloseElement(); // td
-                        __builder.CloseElement(); // tr
+                        builder.CloseElement(); // td
+                        builder.CloseElement(); // tr
                     }
                 }
             }
             else
             {
-                __builder.AddMarkupContent(69, "<tr><td colspan=\"6\">No hay pedidos disponibles.</td></tr>");
+                builder.AddMarkupContent(69, "<tr><td colspan=\"6\">No hay pedidos disponibles.</td></tr>");
             }
 
-            __builder.CloseElement(); // table
-            __builder.CloseElement(); // div
-            __builder.AddMarkupContent(70, "\r\n\r\n");
+            builder.CloseElement(); // table
+            builder.CloseElement(); // div
+            builder.AddMarkupContent(70, "\r\n\r\n");
 
-            __builder.OpenComponent<DialogConfirmacion>(71);
-            __builder.AddComponentParameter(72, "Titulo", ((object)("Confirmación")));
-            __builder.AddComponentParameter(73, "Mensaje", ((object)(_mensajeDialogo)));
-            __builder.AddComponentParameter(74, "Visible", ((object)(_mostrarDialogoConfirmacion)));
+            builder.OpenComponent<DialogConfirmacion>(71);
+            builder.AddComponentParameter(72, "Titulo", "Confirmación");
+            builder.AddComponentParameter(73, "Mensaje", _mensajeDialogo);
+            builder.AddComponentParameter(74, "Visible", _mostrarDialogoConfirmacion);
             // Two-way binding for Visible: the dialog reports closing through this callback so the
             // flag here stays in step.
-            __builder.AddComponentParameter(75, "VisibleChanged", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Boolean>(this, (bool v)=> {_mostrarDialogoConfirmacion = v;})));
-            __builder.AddComponentParameter(76, "OnConfirmado", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Boolean>(this, OnConfirmadoPasarSiguienteProducto)));
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(77, "\r\n\r\n");
-            __builder.AddMarkupContent(78, @"<style>
+            builder.AddComponentParameter(75, "VisibleChanged", EventCallback.Factory.Create<bool>(this, v => _mostrarDialogoConfirmacion = v));
+            builder.AddComponentParameter(76, "OnConfirmado", EventCallback.Factory.Create<bool>(this, OnConfirmadoPasarSiguienteProducto));
+            builder.CloseComponent();
+            builder.AddMarkupContent(77, "\r\n\r\n");
+            builder.AddMarkupContent(78, @"<style>
 /* ===== Wrapper con scroll/drag ===== */
 #mc-productos-wrapper{
   height:100%;

@@ -2,6 +2,7 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json;
 using RenviRix.Models.DTOs;
+using RenviRix.Utils;
 
 namespace MonitorCocina7.Services;
 
@@ -104,17 +105,17 @@ public class MonitorService : IMonitorService
             if (!response.IsSuccessStatusCode)
                 return OperacionResultado.Fail("No se pudo obtener la versión de la API.");
 
-            var restult = await response.Content.ReadAsStringAsync();
+            var resultado = await response.Content.ReadAsStringAsync();
 
-            if (String.IsNullOrWhiteSpace(restult)) return OperacionResultado.Fail("La versión de la API es inválida.");   
+            if (String.IsNullOrWhiteSpace(resultado)) return OperacionResultado.Fail("La versión de la API es inválida.");   
 
-            var versionApi = new Version(restult.Trim());
-            var versionMinima = new Version("1.0.37"); // ✅ versión mínima requerida por la App
+            var versionApi = new Version(resultado.Trim());
+            var versionMinima = new Version(AppInfo.VersionApiMinimaMonitor); // ✅ versión mínima requerida por la App
 
             if (versionApi < versionMinima)
             {
                 return OperacionResultado.Fail(
-                    $"La versión de la API ({restult}) es inferior a la requerida (1.0.37). Debe actualizar la versión de Maitre 7 API en el servidor.");
+                    $"La versión de la API ({resultado}) es inferior a la requerida ({AppInfo.VersionApiMinimaMonitor}). Debe actualizar la versión de Maitre 7 API en el servidor.");
             }
 
             return OperacionResultado.Ok();

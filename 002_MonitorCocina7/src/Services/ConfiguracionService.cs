@@ -9,7 +9,7 @@ namespace MonitorCocina7.Services
     public class ConfiguracionService : IConfiguracionService
     {
         // Claves separadas para servidor + colores
-        private const string Key = "MonitorCocina.Config.Colores.v1";
+        private const string ClaveColores = "MonitorCocina.Config.Colores.v1";
         private const string ClaveServidor = "ServidorAPI";
 
         public string UrlServidor { get; private set; } = "";
@@ -63,7 +63,7 @@ namespace MonitorCocina7.Services
         {
             // Any missing, blank, unreadable or null JSON falls back to default colours, so the
             // theme loads without throwing here.
-            string json = Preferences.Get(Key, string.Empty);
+            string json = Preferences.Get(ClaveColores, string.Empty);
 
             if (string.IsNullOrWhiteSpace(json))
                 return new ConfiguracionMonitorDTO();
@@ -82,7 +82,7 @@ namespace MonitorCocina7.Services
         public void Guardar(ConfiguracionMonitorDTO cfg)
         {
             string json = JsonSerializer.Serialize(cfg);
-            Preferences.Set(Key, json);
+            Preferences.Set(ClaveColores, json);
         }
 
         /// <summary>

@@ -1,9 +1,9 @@
 using RenviRix.Models.DTOs;
 using Microsoft.Maui.Media;
 using Microsoft.Maui.Storage;
-using MonitorCocina7.Services;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -22,7 +22,7 @@ public class SoundService : ISoundService
     private readonly global::IEstadoGlobalService _estado;
 
     // No repetir el mismo anuncio de cambio de mesa muy seguido.
-    private readonly System.Collections.Generic.Dictionary<(int mesaOrigen, int mesaDestino), DateTime> _ultimoCambioMesaAnunciado = new();
+    private readonly Dictionary<(int mesaOrigen, int mesaDestino), DateTime> _ultimoCambioMesaAnunciado = new();
 
 
     public SoundService(IPlatformSound platform, global::IEstadoGlobalService estado)
@@ -175,7 +175,7 @@ public class SoundService : ISoundService
         var sb = new StringBuilder(textoBase);
         sb.Append(" Con los siguientes productos: ");
 
-        var cultureEs = System.Globalization.CultureInfo.GetCultureInfo("es-ES");
+        var cultureEs = CultureInfo.GetCultureInfo("es-ES");
         int cantados = 0;
 
         for (int i = 0; i < lineasOrdenadas.Count && cantados < 12; i++)
@@ -262,9 +262,9 @@ public class SoundService : ISoundService
 
         // The cooldown is checked and set before playing, so a failed announcement still blocks a
         // repeat for 5 s.
-        if (_ultimoCambioMesaAnunciado.TryGetValue(clave, out var ultimoIso))
+        if (_ultimoCambioMesaAnunciado.TryGetValue(clave, out var ultimoAnuncio))
         {
-            if (ahora - ultimoIso < intervaloEnfriamiento)
+            if (ahora - ultimoAnuncio < intervaloEnfriamiento)
                 return; // ya se anunció el mismo cambio hace menos de 5 s
         }
 

@@ -35,7 +35,7 @@ namespace MonitorCocina7.Components.Pages
         private bool mostrarDialogoSeleccionVista;
         private PeriodicTimer? _pollTimer;
         private readonly HashSet<int> _pedidosMesaCambiada = new(); // Pedidos ya detectados con cambio de mesa
-        private readonly HashSet<(int Pedido, int MesaAnterior, int MesaNueva)> _cambiosMesaAnunciadosMesa = new();
+        private readonly HashSet<(int Pedido, int MesaAnterior, int MesaNueva)> _cambiosMesaAnunciados = new();
 
         private bool PuedeSonar() => (DateTime.UtcNow - _ultimoSonidoUtc) >= _gap;
 
@@ -397,7 +397,7 @@ namespace MonitorCocina7.Components.Pages
             var gruposPorMesa = cambios
                 .GroupBy(c => (c.mesaAnterior, c.mesaNueva))
                 .Select(g => new { MesaAnterior = g.Key.mesaAnterior, MesaNueva = g.Key.mesaNueva, PedidoEjemplo = g.First().nrPedido })
-                .Where(g => !_cambiosMesaAnunciadosMesa.Contains((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva)))
+                .Where(g => !_cambiosMesaAnunciados.Contains((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva)))
                 .ToList();
 
             if (gruposPorMesa.Count == 0) return;
@@ -418,7 +418,7 @@ namespace MonitorCocina7.Components.Pages
                 }
 
                 // Marcar como anunciado
-                _cambiosMesaAnunciadosMesa.Add((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva));
+                _cambiosMesaAnunciados.Add((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva));
 
                 // 🔔 Toast informativo
                 EstadoGlobalService.Notificar($"🔄 El pedido de la mesa {g.MesaAnterior} pasa a la mesa {g.MesaNueva}", "info");

@@ -60,7 +60,7 @@ namespace MonitorCocina7.Components.Pages
         /// These are table changes already announced, one per order and table pair. The set only
         /// grows while the component lives.
         /// </summary>
-        private readonly HashSet<(int nrPedido, int mesaAnterior, int mesaNueva)> _cambiosMesaAnunciadosMesa = new();
+        private readonly HashSet<(int nrPedido, int mesaAnterior, int mesaNueva)> _cambiosMesaAnunciados = new();
 
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -818,7 +818,7 @@ namespace MonitorCocina7.Components.Pages
             var unicos = cambios
                 .GroupBy(c => (c.mesaAnterior, c.mesaNueva))
                 .Select(g => new { g.Key.mesaAnterior, g.Key.mesaNueva, ejemploNr = g.First().nrPedido })
-                .Where(x => !_cambiosMesaAnunciadosMesa.Contains((x.ejemploNr, x.mesaAnterior, x.mesaNueva)))
+                .Where(x => !_cambiosMesaAnunciados.Contains((x.ejemploNr, x.mesaAnterior, x.mesaNueva)))
                 .ToList();
 
             if (unicos.Count == 0) return;
@@ -843,7 +843,7 @@ namespace MonitorCocina7.Components.Pages
                 }
 
                 // Marcar como anunciado
-                _cambiosMesaAnunciadosMesa.Add((x.ejemploNr, x.mesaAnterior, x.mesaNueva));
+                _cambiosMesaAnunciados.Add((x.ejemploNr, x.mesaAnterior, x.mesaNueva));
 
                 // Notificación única
                 EstadoGlobalService.Notificar($"🔄 El pedido de la mesa {x.mesaAnterior} pasa a la mesa {x.mesaNueva}", "info");

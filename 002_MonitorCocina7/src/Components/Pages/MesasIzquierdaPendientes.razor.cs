@@ -40,7 +40,7 @@ namespace MonitorCocina7.Components.Pages
 
         // Evita repetir el mismo aviso mientras el pedido siga presente
         private readonly HashSet<int> _pedidosAnunciados = new();
-        private readonly HashSet<(int pedido, int antes, int nueva)> _cambiosMesaAnunciadosMesa = new();
+        private readonly HashSet<(int pedido, int antes, int nueva)> _cambiosMesaAnunciados = new();
 
         // --- Polling periódico independiente ---
         private readonly CancellationTokenSource _cts = new();
@@ -207,7 +207,7 @@ namespace MonitorCocina7.Components.Pages
             var grupos = cambios
                 .GroupBy(c => (c.antes, c.nueva))
                 .Select(g => new { MesaAnterior = g.Key.antes, MesaNueva = g.Key.nueva, PedidoEjemplo = g.First().pedido })
-                .Where(g => !_cambiosMesaAnunciadosMesa.Contains((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva)))
+                .Where(g => !_cambiosMesaAnunciados.Contains((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva)))
                 .ToList();
 
             if (grupos.Count == 0) return;
@@ -225,7 +225,7 @@ namespace MonitorCocina7.Components.Pages
                 {
                     EstadoGlobalService.Notificar("❌ Error al anunciar el cambio de mesa: " + ex.Message, "error");
                 }
-                _cambiosMesaAnunciadosMesa.Add((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva));
+                _cambiosMesaAnunciados.Add((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva));
                 EstadoGlobalService.Notificar($"🔄 El pedido de la mesa {g.MesaAnterior} pasa a la mesa {g.MesaNueva}", "info");
             }
         }

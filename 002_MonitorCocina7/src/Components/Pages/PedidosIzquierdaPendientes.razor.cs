@@ -62,7 +62,7 @@ namespace MonitorCocina7.Components.Pages
         /// set is never pruned, so an order's move is announced once for the life of the component,
         /// while a different order's move between the same tables is announced too.
         /// </summary>
-        private readonly HashSet<(int pedidoId, int mesaAnt, int mesaNueva)> _cambiosMesaAnunciadosMesa = new();
+        private readonly HashSet<(int pedidoId, int mesaAnt, int mesaNueva)> _cambiosMesaAnunciados = new();
 
         // Auto-refresco
         private PeriodicTimer? _pollTimer;
@@ -681,7 +681,7 @@ namespace MonitorCocina7.Components.Pages
             var items = cambios
                 .GroupBy(c => (c.mesaAnt, c.mesaNueva))
                 .Select(g => new { MesaAnterior = g.Key.mesaAnt, MesaNueva = g.Key.mesaNueva, PedidoEjemplo = g.First().pedidoId })
-                .Where(g => !_cambiosMesaAnunciadosMesa.Contains((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva)))
+                .Where(g => !_cambiosMesaAnunciados.Contains((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva)))
                 .ToList();
 
             if (items.Count == 0) return;
@@ -699,7 +699,7 @@ namespace MonitorCocina7.Components.Pages
                     {
                         EstadoGlobalService.Notificar("❌ Error al anunciar el cambio de mesa: " + ex.Message, "error");
                     }
-                    _cambiosMesaAnunciadosMesa.Add((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva));
+                    _cambiosMesaAnunciados.Add((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva));
                     EstadoGlobalService.Notificar($"🔄 El pedido de la mesa {g.MesaAnterior} pasa a la mesa {g.MesaNueva}", tipo: "info");
 
                 }

@@ -38,7 +38,7 @@ namespace MonitorCocina7.Components.Pages
         private DateTime _ultimoSonidoUtc = DateTime.MinValue;
 
         private readonly HashSet<int> _pedidosAnunciados = new();
-        private readonly HashSet<(int pedido, int mesaAnt, int mesaNueva)> _cambiosMesaAnunciadosMesa = new();
+        private readonly HashSet<(int pedido, int mesaAnt, int mesaNueva)> _cambiosMesaAnunciados = new();
 
         /// <summary>
         /// The render tree is built by hand, so every sequence number must stay a fixed literal
@@ -526,7 +526,7 @@ namespace MonitorCocina7.Components.Pages
             var agrupadosPendientes = cambios
                 .GroupBy(c => new { c.MesaAnterior, c.MesaNueva }) // un anuncio por transición
                 .Select(g => new { g.Key.MesaAnterior, g.Key.MesaNueva, PedidoEjemplo = g.First().NrPedido })
-                .Where(g => !_cambiosMesaAnunciadosMesa.Contains((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva)))
+                .Where(g => !_cambiosMesaAnunciados.Contains((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva)))
                 .ToList();
             // Si no hay nada que decir, salimos
             if (agrupadosPendientes.Count == 0) return;
@@ -549,7 +549,7 @@ namespace MonitorCocina7.Components.Pages
                 }
 
                 // Marcar como “ya dicho” para no repetir
-                _cambiosMesaAnunciadosMesa.Add((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva));
+                _cambiosMesaAnunciados.Add((g.PedidoEjemplo, g.MesaAnterior, g.MesaNueva));
 
                 // Notificación en toast del cambio de mesa
                 EstadoGlobalService.Notificar($"🔄 El pedido de la mesa {g.MesaAnterior} pasa a la mesa {g.MesaNueva}", "info");

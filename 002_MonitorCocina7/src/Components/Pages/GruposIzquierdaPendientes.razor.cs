@@ -68,14 +68,13 @@ namespace MonitorCocina7.Components.Pages
             var cfg = EstadoGlobalService.ConfigColores;
             // Only lines in these four states are shown. The state is trimmed and compared without
             // case, so " procesando" counts. Lines are grouped by both group code and group name.
-            var activos = _pedidos?
+            var grupos = _pedidos?
                 .Where(p => p != null
                             && (p.Estado?.Trim().Equals("Nueva", StringComparison.OrdinalIgnoreCase) == true
                              || p.Estado?.Trim().Equals("Sigue", StringComparison.OrdinalIgnoreCase) == true
                              || p.Estado?.Trim().Equals("CONT.", StringComparison.OrdinalIgnoreCase) == true
                              || p.Estado?.Trim().Equals("Procesando", StringComparison.OrdinalIgnoreCase) == true))
                 .GroupBy(p => new { p.Grupo, p.NombreGrupo });
-            var grupos = activos;
             // Any value other than "Descendente", including null, sorts ascending by group code.
             // Ties on code are always broken by ascending name.
             if (OrdenSeleccionado?.Equals("Descendente", StringComparison.OrdinalIgnoreCase) == true)

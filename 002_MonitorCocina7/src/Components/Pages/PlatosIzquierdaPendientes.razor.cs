@@ -47,7 +47,7 @@ namespace MonitorCocina7.Components.Pages
         /// </summary>
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            var cfgPP = EstadoGlobalService.ConfigColores;
+            var cfg = EstadoGlobalService.ConfigColores;
 
             // Lines with Tipo "N" are left out, and only the states Nueva, Procesando, CONT. and
             // Sigue are kept, compared trimmed and case-insensitively. When pedidos is null this
@@ -185,7 +185,7 @@ namespace MonitorCocina7.Components.Pages
                         // the colour class picked with the configured green and yellow thresholds
                         // in minutes.
                         var claseEstadoTiempo = MonitorHelper.CalcularTiempoTranscurrido(pedido.Fecha, pedido.Hora, out var colorEstadoParaEsteCalcu,
-                                                   cfgPP.UmbralVerdeMin, cfgPP.UmbralAmarilloMin);
+                                                   cfg.UmbralVerdeMin, cfg.UmbralAmarilloMin);
                         var clasePedido = (esElaborado || esEjecutando) ? "mc-procesando" : colorEstadoParaEsteCalcu;
 
                         builder.OpenElement(37, "tr");

@@ -195,12 +195,12 @@ namespace MonitorCocina7.Components.Layout
 
             {
                 // A short-lived client just for this check, disposed at the end of the try.
-                using var temp = new HttpClient { BaseAddress = new Uri(nuevaUrl) };
+                using var clientePrueba = new HttpClient { BaseAddress = new Uri(nuevaUrl) };
                 // The request is cancelled after 4 seconds. The cancellation exception lands in
                 // the catch, so an unreachable host is reported the same way as a refused
                 // connection.
                 using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(4));
-                var resp = await temp.GetAsync("api/Inicio/ping", cts.Token);
+                var resp = await clientePrueba.GetAsync("api/Inicio/ping", cts.Token);
                 // A reply with a non-success status counts as a failed connection. The return
                 // still runs the finally, so the spinner is cleared.
                 if (!resp.IsSuccessStatusCode)

@@ -175,7 +175,7 @@ namespace MonitorCocina7.Components.Pages
 
         private DateTime? _fechaAnterior;
 
-        // NUEVO: estado del modo y versionado de cargas
+        // Estado del modo y versionado de cargas
         private bool _enVivoActual = false;
         private long _cargaVersion = 0;
 

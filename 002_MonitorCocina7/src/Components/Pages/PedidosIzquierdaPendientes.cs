@@ -76,7 +76,7 @@ namespace MonitorCocina7.Components.Pages
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             // —— Config de color en vivo (para umbrales)
-            var c = EstadoGlobalService.ConfigColores;
+            var cfg = EstadoGlobalService.ConfigColores;
 
             // —— Filtrado base
             var lista = pedidos?
@@ -238,8 +238,8 @@ namespace MonitorCocina7.Components.Pages
                         string tiempoTexto = MonitorCocina7.Utils.MonitorHelper.CalcularTiempoTranscurrido(
                             pedido.Fecha, pedido.Hora,
                             out string claseTiempo,
-                            umbralVerde: c.UmbralVerdeMin,
-                            umbralAmarillo: c.UmbralAmarilloMin);
+                            umbralVerde: cfg.UmbralVerdeMin,
+                            umbralAmarillo: cfg.UmbralAmarilloMin);
 
                         // Rows that are processing or done take the processing colour instead of
                         // the waiting-time colour.

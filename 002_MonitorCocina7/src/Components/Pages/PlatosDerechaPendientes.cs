@@ -212,7 +212,7 @@ namespace MonitorCocina7.Components.Pages
             var codLocal = EstadoGlobalService.ObtenerCodLocal(1);
             var numeroMonitor = EstadoGlobalService.ObtenerNumeroMonitor(1);
 
-            var r = await EstadoGlobalService.EjecutarConReintentoAsync(
+            var resultado = await EstadoGlobalService.EjecutarConReintentoAsync(
                 () => MonitorService.ObtenerPedidosMonitorAsync(codLocal, numeroMonitor),
                 maxIntentos: 3,
                 retrasoMs: 1500,
@@ -221,9 +221,9 @@ namespace MonitorCocina7.Components.Pages
 
             // On failure the previous list and status are kept; the retry helper owns the error
             // message.
-            if (r.Success)
+            if (resultado.Success)
             {
-                pedidos = (r.Valor ?? new())
+                pedidos = (resultado.Valor ?? new())
                           .Where(p =>
                           p.Nombre?.Contains("CAMBIO MESA", StringComparison.OrdinalIgnoreCase) != true &&
                           p.Nombre?.Contains("CAMBIA A MESA", StringComparison.OrdinalIgnoreCase) != true)

@@ -10,106 +10,12 @@ using MonitorCocina7.Utils;
 namespace MonitorCocina7.Services;
 
 /// <summary>
-/// Contract for the monitor's shared state: the live line cache and its events, per-device
-/// preferences, device identity, licence flag and colour config.
-/// </summary>
-public interface IEstadoGlobalService
-{
-    void Notificar(string mensaje, string tipo = "info");
-    event Action<string, string>? OnNotificar;
-
-    // Evento de cambio de colores/temas
-    event Action? OnThemeChanged;
-
-    // Métodos de configuración de colores y temas
-    void EstablecerConfigColores(ConfiguracionMonitorDTO cfg);
-    ConfiguracionMonitorDTO ObtenerConfigColores();
-
-    // Modo de anuncio sonoro (p.ej. "mesa" | "mesa_pedido"), usado en vistas para anuncios TTS
-    string ObtenerModoSonido();
-
-    // Polling de pedidos
-    /// <summary>
-    /// Aplica snapshot completo (asignación masiva) al cache idempotente y lanza eventos solo por items verdaderamente nuevos
-    /// (o cambios de mesa).
-    /// </summary>
-    void AplicarSnapshot(List<MonitorCocinaDTO> snapshot);
-
-    /// <summary>
-    /// Aplica cambios incrementales (upsert + deletes) sobre el estado idempotente.
-    /// </summary>
-    void AplicarCambiosIncrementales(List<MonitorCocinaDTO> nuevos, List<MonitorCocinaDTO> actualizados, List<(int NrPedido, int Linea)> eliminados);
-
-    /// <summary>
-    /// Obtiene la vista actual ordenada de líneas.
-    /// </summary>
-    IReadOnlyList<MonitorCocinaDTO> ObtenerVistaActual();
-
-    /// <summary>
-    /// Raised on every snapshot or incremental apply, even when nothing changed, with the full
-    /// ordered view.
-    /// </summary>
-    event Action<IReadOnlyList<MonitorCocinaDTO>>? OnPedidosActualizados;
-    /// <summary>
-    /// Carries only lines that were absent from the cache and whose state passes the announce
-    /// filter, so one line is announced once while it stays cached.
-    /// </summary>
-    event Action<IReadOnlyList<MonitorCocinaDTO>>? OnNuevosPedidos;
-    event Action<int>? OnNuevosPedidosCount;
-    /// <summary>
-    /// Only snapshots raise this; incremental updates replace lines without comparing tables.
-    /// </summary>
-    event Action<IReadOnlyList<(int nrPedido, int mesaAntes, int mesaAhora)>>? OnCambiosMesa;
-
-    /// <summary>
-    /// Stored in memory only; unlike the UI settings below it does not survive a restart.
-    /// </summary>
-    DateTime? LastCursorUtc { get; set; }
-
-    // Estado UI a recordar en DISPOSITIVO
-    int LastVistaIzquierda { get; set; }   // 1..4
-    int LastVistaDerecha { get; set; }     // 1..5
-    int LastVistaElaboracion { get; set; } // 1=2x2, 2=3x1 horizontal
-    string LastSortIzquierda { get; set; } // "Ascendente" | "Descendente"
-    string LastSortDerecha { get; set; }   // "Ascendente" | "Descendente"
-    string LastMesasFiltro { get; set; }   // "Ocupadas" | "Completo"
-    DateTime? LastFechaTurnoCompleto { get; set; }
-    bool LastComandasActiva { get; set; }  // true=activas (no sincronizado), false=pendientes avisos
-
-    /// <summary>Borra solo el estado de UI (vistas, filtros, sort); no borra config de monitor ni licencia.</summary>
-    void ResetUiState();
-
-    // Configuración de identidad (por dispositivo)
-    bool ExisteNumeroMonitor();
-    /// <summary>
-    /// The stored number is checked against 1..10; out of range gives back the default.
-    /// </summary>
-    int ObtenerNumeroMonitor(int defecto = 1);
-    void GuardarNumeroMonitor(int numero);
-    bool ExisteCodLocal();
-    int ObtenerCodLocal(int defecto = 0);
-    void GuardarCodLocal(int codLocal);
-
-    // Reintentos genéricos
-    Task<OperacionResultado<T>> EjecutarConReintentoAsync<T>(
-        Func<Task<OperacionResultado<T>>> operacion,
-        int maxIntentos = 3,
-        int retrasoMs = 1500,
-        string? mensajeFinalError = null);
-
-    // Licencia (demo vs activada)
-    bool LicenciaActivada { get; }
-    bool EsDemo { get; }
-    void EstablecerLicencia(bool activada);
-}
-
-/// <summary>
 /// Estado global del monitor.
 /// - Persiste estado de vistas/filtros/orden por dispositivo.
 /// - Expone ObtenerModoSonido() para TTS de Mesa y Mesa+Pedido.
 /// - Reintentos genéricos y notificaciones.
 /// </summary>
-public class EstadoGlobalService : global::IEstadoGlobalService
+public class EstadoGlobalService : IEstadoGlobalService
 {
     // ===== Claves Preferences (por dispositivo)
     const string KEY_VISTA_IZQ = "ui.vista.izquierda";

@@ -19,13 +19,13 @@ namespace MonitorCocina7.Services;
 public class SoundService : ISoundService
 {
     private readonly IPlatformSound _platform;
-    private readonly global::IEstadoGlobalService _estado;
+    private readonly IEstadoGlobalService _estado;
 
     // No repetir el mismo anuncio de cambio de mesa muy seguido.
     private readonly Dictionary<(int mesaOrigen, int mesaDestino), DateTime> _ultimoCambioMesaAnunciado = new();
 
 
-    public SoundService(IPlatformSound platform, global::IEstadoGlobalService estado)
+    public SoundService(IPlatformSound platform, IEstadoGlobalService estado)
     {
         _platform = platform;
         _estado = estado;

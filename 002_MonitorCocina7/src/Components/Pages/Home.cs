@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MonitorCocina7.Components.Layout;
+using MonitorCocina7.Services;
 
 namespace MonitorCocina7.Components.Pages
 {
@@ -19,7 +20,7 @@ namespace MonitorCocina7.Components.Pages
             "<path fill=\"currentColor\" d=\"M2 2.5a.5.5 0 0 0-.5.5v1A.5.5 0 0 0 2 4h1a.5.5 0 0 0 .5-.5V3A.5.5 0 0 0 3 2.5zM5 3a.5.5 0 0 1 .5-.5h9a.5.5 0 0 1 0 1h-9A.5.5 0 0 1 5 3m.5 4a.5.5 0 0 0 0 1h9a.5.5 0 0 0 0-1zm0 4a.5.5 0 0 0 0 1h9a.5.5 0 0 0 0-1z\"></path></svg>";
 
         [Inject] private IEstadoGlobalService EstadoGlobalService { get; set; } = default!;
-        [Inject] private MonitorCocina7.Services.IThemeService ThemeService { get; set; } = default!;
+        [Inject] private IThemeService ThemeService { get; set; } = default!;
 
         string selectedSortTextIzquierda = "Ascendente";
         string selectedSortTextDerecha = "Ascendente";

@@ -12,7 +12,7 @@ namespace MonitorCocina7.Components.Pages
         [Inject] private IThemeService ThemeService { get; set; } = default!;
         [Inject] private IJSRuntime JS { get; set; } = default!;
         [Inject] private IEstadoGlobalService EstadoGlobalService { get; set; } = default!;
-        [Inject] private MonitorCocina7.Services.IMonitorService MonitorService { get; set; } = default!;
+        [Inject] private IMonitorService MonitorService { get; set; } = default!;
         [Parameter] public string OrdenSeleccionado { get; set; } = "Ascendente";
         private string ordenAnterior;
         private List<MonitorCocinaDTO> pedidos = new();

@@ -1,4 +1,3 @@
-using RenviRix;
 using RenviRix.Models.DTOs;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;

@@ -39,7 +39,7 @@ namespace MonitorCocina7.Components.Pages
         /// </summary>
         private string error = "Pedidos Cargados";
         private readonly CancellationTokenSource _cts = new();
-        private System.Threading.PeriodicTimer? _pollTimer;
+        private PeriodicTimer? _pollTimer;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
